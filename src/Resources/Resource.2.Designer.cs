@@ -3,7 +3,6 @@
 namespace institute {
 	
 	
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource
 	{
 		
@@ -1656,6 +1655,36 @@ namespace institute {
 			public const int white = 2131100470;
 			
 			public const int whitesmoke = 2131100471;
+			
+			public const int ButtonColor = 2131100472;
+			
+			public const int PrimaryDarkColor = 2131100473;
+			
+			public const int TxtColorBlack = 2131100474;
+			
+			public const int TxtColorCharcoal = 2131100475;
+			
+			public const int TxtColorCrimson = 2131100476;
+			
+			public const int TxtColorDuskWhite = 2131100477;
+			
+			public const int TxtColorGolden = 2131100478;
+			
+			public const int TxtColorGoldenrod = 2131100479;
+			
+			public const int TxtColorVividBlue = 2131100480;
+			
+			public const int TxtColorYellow = 2131100481;
+			
+			public const int TxtColorZuccini = 2131100482;
+			
+			public const int purple_200 = 2131100483;
+			
+			public const int purple_500 = 2131100484;
+			
+			public const int teal_200 = 2131100485;
+			
+			public const int teal_700 = 2131100486;
 		}
 	}
 }

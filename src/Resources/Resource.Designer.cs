@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("institute.Resource", IsApplication=true)]
+
 namespace institute {
 	
 	
@@ -269,11 +271,103 @@ namespace institute {
 			// aapt resource value: 0x7f030002
 			public const int textimagepost_theme = 2130903042;
 			
+			// aapt resource value: 0x7f030003
+			public const int backgroundThemeArray = 2130903043;
+			
 			static Array() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
 			
 			private Array() {
+			}
+		}
+		
+		public class Layout {
+			
+			// aapt resource value: 0x7f0c0000
+			public const int activity_photoviewer = 2131492864;
+			
+			// aapt resource value: 0x7f0c0001
+			public const int doc_viewer_layout = 2131492865;
+			
+			// aapt resource value: 0x7f0c0033
+			public const int gallery_photo_prompt = 2131492915;
+			
+			// aapt resource value: 0x7f0c0002
+			public const int gallery_viewer_fragment = 2131492866;
+			
+			// aapt resource value: 0x7f0c0003
+			public const int gallery_viewer_layout = 2131492867;
+			
+			// aapt resource value: 0x7f0c0004
+			public const int home = 2131492868;
+			
+			// aapt resource value: 0x7f0c0005
+			public const int image_stat_layout = 2131492869;
+			
+			// aapt resource value: 0x7f0c0006
+			public const int item_photo = 2131492870;
+			
+			// aapt resource value: 0x7f0c0007
+			public const int list_dialog_title = 2131492871;
+			
+			// aapt resource value: 0x7f0c0008
+			public const int message = 2131492872;
+			
+			// aapt resource value: 0x7f0c0009
+			public const int message_list_audio_file = 2131492873;
+			
+			// aapt resource value: 0x7f0c000a
+			public const int message_list_image = 2131492874;
+			
+			// aapt resource value: 0x7f0c000b
+			public const int message_list_show_more = 2131492875;
+			
+			// aapt resource value: 0x7f0c000c
+			public const int message_list_txt = 2131492876;
+			
+			// aapt resource value: 0x7f0c000d
+			public const int message_list_txt_taken_back = 2131492877;
+			
+			// aapt resource value: 0x7f0c000e
+			public const int message_list_voice_message = 2131492878;
+			
+			// aapt resource value: 0x7f0c000f
+			public const int student_zone_fragment = 2131492879;
+			
+			// aapt resource value: 0x7f0c0010
+			public const int text_message = 2131492880;
+			
+			// aapt resource value: 0x7f0c0011
+			public const int the_school_fragment = 2131492881;
+			
+			static Layout() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout() {
+			}
+		}
+		
+		public class Menu {
+			
+			// aapt resource value: 0x7f0d0000
+			public const int gallery_view = 2131558400;
+			
+			// aapt resource value: 0x7f0d0001
+			public const int home_menu = 2131558401;
+			
+			// aapt resource value: 0x7f0d0002
+			public const int menu_photomap = 2131558402;
+			
+			// aapt resource value: 0x7f0d0003
+			public const int message_action_menu = 2131558403;
+			
+			static Menu() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Menu() {
 			}
 		}
 	}

@@ -568,7 +568,7 @@ namespace institute
                                             seekBarObj.Progress = 0;
                                             seekBarObj.Max = postRecord.AudioDurationInMs;
                                             seekBarObj.Tag = adapterDataPosition.ToString();
-                                            seekBarObj.SetOnSeekBarChangeListener((SeekBar.IOnSeekBarChangeListener)context);
+                                            seekBarObj.SetOnSeekBarChangeListener(fragment);
 
                                             TextView txtViewLabel = view.FindViewById<TextView>(Resource.Id.audio_play_time);
                                             txtViewLabel.Text = "00:00" + " / " + new TimeSpan(0, 0, 0, 0, postRecord.AudioDurationInMs).ToString(@"mm\:ss");

@@ -35,7 +35,7 @@ namespace institute
         }
 
         [Obsolete]
-        public override void OnAttach(Activity activity)
+        public override void OnAttach(Android.App.Activity activity)
         {
             base.OnAttach(activity);
             Home = (Home)activity;

@@ -334,6 +334,35 @@ namespace institute {
             public const int top_progressbar = 2131231074;
             public const int top_progressbar_bg = 2131231075;
             public const int top_progressbar_primary = 2131231076;
+            public const int board_black = 2131231078;
+            public const int board_cork = 2131231079;
+            public const int board_dustgrey = 2131231080;
+            public const int board_green = 2131231081;
+            public const int ic_cloud_download = 2131231082;
+            public const int ic_post_audio = 2131231083;
+            public const int ic_post_downloading = 2131231084;
+            public const int ic_post_img = 2131231085;
+            public const int ic_post_voice = 2131231086;
+            public const int list_single_item_bg = 2131231087;
+            public const int list_single_item_bg_sel = 2131231088;
+            public const int list_thumbnail_bg = 2131231089;
+            public const int message_border_blue = 2131231090;
+            public const int message_border_white = 2131231091;
+            public const int note_blue = 2131231092;
+            public const int note_green = 2131231093;
+            public const int note_yellow = 2131231094;
+            public const int pause_button = 2131231095;
+            public const int play_button = 2131231096;
+            public const int progress_horizontal_color = 2131231097;
+            public const int theme_angelpink = 2131231098;
+            public const int theme_brickwall = 2131231099;
+            public const int theme_brightblue = 2131231100;
+            public const int theme_calmivory = 2131231101;
+            public const int theme_elegant_strips = 2131231102;
+            public const int theme_redleather = 2131231103;
+            public const int theme_vibrant = 2131231104;
+            public const int theme_vintage = 2131231105;
+            public const int theme_vivid = 2131231106;
 
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,10 +1,13 @@
 #pragma warning disable 1591
 
 namespace institute {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		
 		public partial class Style {
+			
+			public const int AppCompatAlertDialogStyle = 2131820544;
+			
+			public const int ThemeDialogAlert = 2131820545;
 			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -243,11 +243,11 @@ namespace institute
                     {
                         if (AddRemovePostSelection(listViewAdapter[position].ID))
                         {
-                            v.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_blue);
+                            v.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_blue);
                         }
                         else
                         {
-                            v.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_white);
+                            v.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_white);
                         }
                     }
                     else
@@ -264,11 +264,11 @@ namespace institute
 
                         if (AddRemovePostSelection(listViewAdapter[position].ID))
                         {
-                            v2.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_blue);
+                            v2.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_blue);
                         }
                         else
                         {
-                            v2.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_white);
+                            v2.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_white);
                         }
                     }
                 }
@@ -360,11 +360,11 @@ namespace institute
                 {
                     if (AddRemovePostSelection(listViewAdapter[position].ID))
                     {
-                        v.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_blue);
+                        v.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_blue);
                     }
                     else
                     {
-                        v.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_white);
+                        v.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_white);
                     }
                 }
                 else
@@ -381,11 +381,11 @@ namespace institute
 
                     if (AddRemovePostSelection(listViewAdapter[position].ID))
                     {
-                        v2.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_blue);
+                        v2.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_blue);
                     }
                     else
                     {
-                        v2.FindViewById<LinearLayout>(Resource.Id.lvMessageLLMain).SetBackgroundResource(Resource.Drawable.message_border_white);
+                        v2.FindViewById<LinearLayout>(Resource.Id.msg_bg_layout).SetBackgroundResource(Resource.Drawable.message_border_white);
                     }
                 }
             }
@@ -699,7 +699,7 @@ namespace institute
                 View v1 = GetViewFromItemPosition(postPosition);
                 if (v1 != null)
                 {
-                    ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.lvMessageHistoryAudioRecord);
+                    ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.list_audio_play_stat);
                     imgRecord.SetImageResource(Resource.Drawable.play_button);
                 }
                 ReleaseWakelock();
@@ -722,7 +722,7 @@ namespace institute
                         View v1 = GetViewFromItemPosition(prevPostPosition);
                         if (v1 != null)
                         {
-                            ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.lvMessageHistoryAudioRecord);
+                            ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.list_audio_play_stat);
                             imgRecord.SetImageResource(Resource.Drawable.play_button);
                         }
                     }
@@ -733,7 +733,7 @@ namespace institute
                     View v1 = GetViewFromItemPosition(audioIndex);
                     if (v1 != null)
                     {
-                        ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.lvMessageHistoryAudioRecord);
+                        ImageView imgRecord = v1.FindViewById<ImageView>(Resource.Id.list_audio_play_stat);
                         imgRecord.SetImageResource(Resource.Drawable.play_button);
                     }
                     audioIndex = -1;
@@ -741,9 +741,9 @@ namespace institute
 
                 string filePath = System.IO.Path.Combine(AppState.MessageFilesPath, listViewAdapter[postPosition].LocalImageFileName);
 
-                audioSeekBar = v.FindViewById<SeekBar>(Resource.Id.lvMessageHistoryAudioSeekBar);
-                audioTimeInfo = v.FindViewById<TextView>(Resource.Id.lvMessageHistoryAudioTimeInfo);
-                audioButton = v.FindViewById<ImageView>(Resource.Id.lvMessageHistoryAudioRecord);
+                audioSeekBar = v.FindViewById<SeekBar>(Resource.Id.audio_play_seek_bar);
+                audioTimeInfo = v.FindViewById<TextView>(Resource.Id.audio_play_time);
+                audioButton = v.FindViewById<ImageView>(Resource.Id.list_audio_play_stat);
 
                 if (!string.IsNullOrEmpty(filePath) && System.IO.File.Exists(filePath) && audioSeekBar != null && audioTimeInfo != null)
                 {
@@ -794,7 +794,7 @@ namespace institute
                         StartAudioTimer(100);
 
                         audioIndex = postPosition;
-                        v.FindViewById<ImageView>(Resource.Id.lvMessageHistoryAudioRecord).SetImageResource(Resource.Drawable.pause_button);
+                        v.FindViewById<ImageView>(Resource.Id.list_audio_play_stat).SetImageResource(Resource.Drawable.pause_button);
 
                         AudioManager audioManager = (AudioManager)Home.GetSystemService(Context.AudioService);
                         int vol = audioManager.GetStreamVolume(Stream.Music);
@@ -906,7 +906,7 @@ namespace institute
         {
             int position = int.Parse((string)seekBar.Tag);
             View v = GetViewFromItemPosition(position);
-            TextView lblAudioTimeInfo = v.FindViewById<TextView>(Resource.Id.lvMessageHistoryAudioTimeInfo);
+            TextView lblAudioTimeInfo = v.FindViewById<TextView>(Resource.Id.audio_play_time);
 
             string time = new TimeSpan(0, 0, 0, 0, seekBar.Progress).ToString("mm\\:ss") + " / " + new TimeSpan(0, 0, 0, 0, seekBar.Max).ToString("mm\\:ss");
             lblAudioTimeInfo.Text = time;
@@ -930,7 +930,7 @@ namespace institute
 
             switch (v.Id)
             {
-                case Resource.Id.upload_retry:
+                case Resource.Id.list_img_cancel_layout: case Resource.Id.list_txt_error:
                     {
                         Intent intent = new Intent(Home, typeof(AppLib.FileSyncService));
                         intent.PutExtra("postId", listViewAdapter[position].Key);
@@ -939,7 +939,7 @@ namespace institute
                     }
                     break;
 
-                case Resource.Id.upload_cancel:
+                case Resource.Id.list_img_dload_cancel: case Resource.Id.list_audio_dload_cancel:
                     {
                         Intent intent = new Intent(Home, typeof(AppLib.FileSyncService));
                         intent.PutExtra("postId", listViewAdapter[position].Key);
@@ -948,7 +948,7 @@ namespace institute
                     }
                     break;
 
-                case Resource.Id.lvMessageHistoryImage:
+                case Resource.Id.list_img_image: case Resource.Id.list_img_bg:
                     if (listViewAdapter[position].State == -6)
                     {
                         Intent intent = new Intent(Home, typeof(AppLib.FileSyncService));
@@ -977,9 +977,8 @@ namespace institute
 
                     break;
 
-                case Resource.Id.lvMessageHistoryText:
-                case Resource.Id.lvHistoryMessageLLText:
-                case Resource.Id.lvHistoryMessageTVText:
+                case Resource.Id.list_audio_bg:
+                case Resource.Id.list_audio_file_ly:
                     if (listViewAdapter[position].State == -6)
                     {
                         Intent intent = new Intent(Home, typeof(AppLib.FileSyncService));

@@ -1307,6 +1307,184 @@ namespace institute {
 			
 			public const int x_right = 2131296906;
 			
+			public const int action_open = 2131296907;
+			
+			public const int action_rotateleft = 2131296908;
+			
+			public const int action_rotateright = 2131296909;
+			
+			public const int action_share = 2131296910;
+			
+			public const int addPostPBar = 2131296911;
+			
+			public const int audio_play_seek_bar = 2131296912;
+			
+			public const int audio_play_time = 2131296913;
+			
+			public const int browser = 2131296914;
+			
+			public const int btnCancel = 2131296915;
+			
+			public const int btnCenter = 2131296916;
+			
+			public const int btnDone = 2131296917;
+			
+			public const int btnLeft = 2131296918;
+			
+			public const int btnMessages = 2131296919;
+			
+			public const int btnRight = 2131296920;
+			
+			public const int btnSendAsImage = 2131296921;
+			
+			public const int btnSendAsText = 2131296922;
+			
+			public const int btnStudentZone = 2131296923;
+			
+			public const int btnTheSchool = 2131296924;
+			
+			public const int chkWatermark = 2131296925;
+			
+			public const int customTitle = 2131296926;
+			
+			public const int customTitleProgressBar = 2131296927;
+			
+			public const int details_title3 = 2131296928;
+			
+			public const int details_title4 = 2131296929;
+			
+			public const int details_title5 = 2131296930;
+			
+			public const int etMessage = 2131296931;
+			
+			public const int fragmentContainer = 2131296932;
+			
+			public const int fragmentMessageMenu = 2131296933;
+			
+			public const int imgView = 2131296934;
+			
+			public const int imgViewer_photo = 2131296935;
+			
+			public const int ivError = 2131296936;
+			
+			public const int ivPreview = 2131296937;
+			
+			public const int lbl_message_no_item = 2131296938;
+			
+			public const int list_alert_bg = 2131296939;
+			
+			public const int list_audio_bg = 2131296940;
+			
+			public const int list_audio_dload_cancel = 2131296941;
+			
+			public const int list_audio_file_ly = 2131296942;
+			
+			public const int list_audio_file_play_stat = 2131296943;
+			
+			public const int list_audio_play_stat = 2131296944;
+			
+			public const int list_audio_progs = 2131296945;
+			
+			public const int list_audio_size = 2131296946;
+			
+			public const int list_img_bg = 2131296947;
+			
+			public const int list_img_cancel_layout = 2131296948;
+			
+			public const int list_img_cloud = 2131296949;
+			
+			public const int list_img_dload_cancel = 2131296950;
+			
+			public const int list_img_image = 2131296951;
+			
+			public const int list_img_prog = 2131296952;
+			
+			public const int list_img_size = 2131296953;
+			
+			public const int list_img_txt = 2131296954;
+			
+			public const int list_img_waiting_prog = 2131296955;
+			
+			public const int list_txt_error = 2131296956;
+			
+			public const int list_txt_txt = 2131296957;
+			
+			public const int list_voice_layout = 2131296958;
+			
+			public const int list_voice_txt = 2131296959;
+			
+			public const int list_voice_type = 2131296960;
+			
+			public const int llInfo = 2131296961;
+			
+			public const int llMessageMain = 2131296962;
+			
+			public const int llMessageStartup = 2131296963;
+			
+			public const int llTabs = 2131296964;
+			
+			public const int llWatermark = 2131296965;
+			
+			public const int lvMessage = 2131296966;
+			
+			public const int lvMessageProgress = 2131296967;
+			
+			public const int menuOpen = 2131296968;
+			
+			public const int menuRotateLeft = 2131296969;
+			
+			public const int menuRotateRight = 2131296970;
+			
+			public const int menuShare = 2131296971;
+			
+			public const int message_action_menu_copy = 2131296972;
+			
+			public const int message_action_menu_delete = 2131296973;
+			
+			public const int message_action_menu_share = 2131296974;
+			
+			public const int message_delete_all = 2131296975;
+			
+			public const int msg_bg_layout = 2131296976;
+			
+			public const int msghdr_bg_layout = 2131296977;
+			
+			public const int outerLayout = 2131296978;
+			
+			public const int pbImgView = 2131296979;
+			
+			public const int pbIndicator = 2131296980;
+			
+			public const int pbProcess = 2131296981;
+			
+			public const int pbProgress = 2131296982;
+			
+			public const int pb_imgViewer_photo = 2131296983;
+			
+			public const int photoViewerToolbar = 2131296984;
+			
+			public const int sbWatermark = 2131296985;
+			
+			public const int spinner = 2131296986;
+			
+			public const int swiperefreshMessage = 2131296987;
+			
+			public const int toolbar = 2131296988;
+			
+			public const int tvDate = 2131296989;
+			
+			public const int tvStatus = 2131296990;
+			
+			public const int txt_last_send_time = 2131296991;
+			
+			public const int txt_message_date = 2131296992;
+			
+			public const int txt_posted_date = 2131296993;
+			
+			public const int viewpager = 2131296994;
+			
+			public const int webView = 2131296995;
+			
 			static Id ()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues ();

@@ -1,0 +1,13 @@
+using Android.Webkit;
+
+namespace AppLib
+{
+    public class DocViewerBase : PxtDroidCore.Activity
+    {
+        public WebView Dv { get; set; }
+
+        public void InitViewer()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppLib
+{
+    public class FileMessageBase : PxtDroidCore.Activity
+    {
+        public void Init()
+        {
+        }
+    }
+}

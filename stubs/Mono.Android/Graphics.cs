@@ -1,0 +1,128 @@
+// Stands in for the Android platform (Android.Graphics), which cannot run here. Bitmaps are decoded, drawn and encoded by SkiaSharp.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using SkiaSharp;
+
+namespace Android.Graphics
+{
+    public class Bitmap : Java.Lang.Object
+    {
+        internal readonly SKBitmap Sk;
+
+        internal Bitmap(SKBitmap bitmap)
+        {
+            Sk = bitmap;
+        }
+
+        public int Width => Sk.Width;
+
+        public int Height => Sk.Height;
+
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
+        {
+            return new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), new SKSamplingOptions(SKFilterMode.Linear)));
+        }
+
+        public bool Compress(CompressFormat format, int quality, Stream stream)
+        {
+            var data = Sk.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
+            data.SaveTo(stream);
+            return true;
+        }
+
+        public void Recycle()
+        {
+            Sk.Dispose();
+        }
+
+        public enum CompressFormat
+        {
+            Jpeg = 0,
+            Png = 1,
+        }
+    }
+
+    public static class BitmapFactory
+    {
+        public static Bitmap DecodeFile(string pathName)
+        {
+            var bitmap = File.Exists(pathName) ? SKBitmap.Decode(pathName) : null;
+            return bitmap == null ? null : new Bitmap(bitmap);
+        }
+
+        public static Task<Bitmap> DecodeFileAsync(string pathName)
+        {
+            return Task.Run(() => DecodeFile(pathName));
+        }
+    }
+
+    public struct Color
+    {
+        readonly uint argb;
+
+        public Color(int argb)
+        {
+            this.argb = (uint)argb;
+        }
+
+        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
+
+        public static Color Black => new Color(unchecked((int)0xFF000000));
+
+        public byte A => (byte)(argb >> 24);
+
+        public byte R => (byte)(argb >> 16);
+
+        public byte G => (byte)(argb >> 8);
+
+        public byte B => (byte)argb;
+
+        public int ToArgb() => (int)argb;
+
+        public static Color ParseColor(string colorString)
+        {
+            var hex = colorString.TrimStart('#');
+            var value = Convert.ToUInt32(hex, 16);
+            return new Color((int)(hex.Length == 6 ? value | 0xFF000000 : value));
+        }
+
+        public override string ToString() => "#" + argb.ToString("X8");
+    }
+
+    public class RectF : Java.Lang.Object
+    {
+        public RectF(float left, float top, float right, float bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public float Left { get; set; }
+
+        public float Top { get; set; }
+
+        public float Right { get; set; }
+
+        public float Bottom { get; set; }
+
+        public float Width() => Right - Left;
+
+        public float Height() => Bottom - Top;
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        internal Drawable(int resourceId)
+        {
+            ResourceId = resourceId;
+        }
+
+        internal int ResourceId { get; }
+    }
+}

@@ -1,0 +1,393 @@
+// Stands in for the Android platform (Android.Widget), which cannot run here. Widgets hold their state; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Util;
+using Android.Views;
+using AndroidHost;
+
+namespace Android.Widget
+{
+    public class TextView : View
+    {
+        string text = "";
+
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        public TextView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            text = (attrs as XmlAttributes)?.Get("text") ?? "";
+        }
+
+        public string Text
+        {
+            get => text;
+            set => text = value ?? "";
+        }
+
+        public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
+
+        internal override string Describe() => "\"" + Text.Replace("\r", "").Replace("\n", "\\n") + "\"";
+    }
+
+    public class Button : TextView
+    {
+        public Button(Context context) : base(context)
+        {
+        }
+
+        public Button(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public class ImageView : View
+    {
+        internal int ImageResource;
+        internal Android.Graphics.Bitmap ImageBitmap;
+
+        public ImageView(Context context) : base(context)
+        {
+        }
+
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            ImageResource = (attrs as XmlAttributes)?.ResourceId("src") ?? 0;
+        }
+
+        public ImageView(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public virtual void SetImageResource(int resId)
+        {
+            ImageResource = resId;
+            ImageBitmap = null;
+        }
+
+        public virtual void SetImageBitmap(Android.Graphics.Bitmap bm)
+        {
+            ImageBitmap = bm;
+            ImageResource = 0;
+        }
+
+        internal override string Describe()
+        {
+            return ImageBitmap != null ? "[bitmap " + ImageBitmap.Width + "x" + ImageBitmap.Height + "]" : ImageResource != 0 ? "[" + AppResources.Name("drawable", ImageResource) + "]" : null;
+        }
+    }
+
+    public class ImageButton : ImageView
+    {
+        public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Max = int.TryParse((attrs as XmlAttributes)?.Get("max"), out var max) ? max : 100;
+            Indeterminate = (attrs as XmlAttributes)?.Get("style")?.Contains("Horizontal") != true;
+        }
+
+        internal bool Indeterminate;
+
+        public virtual int Progress { get; set; }
+
+        public int Max { get; set; }
+
+        public Android.Graphics.Drawables.Drawable ProgressDrawable { get; set; }
+
+        internal override string Describe() => Indeterminate ? "(busy)" : Progress + "/" + Max;
+    }
+
+    public class AbsSeekBar : ProgressBar
+    {
+        public AbsSeekBar(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Indeterminate = false;
+        }
+    }
+
+    public class SeekBar : AbsSeekBar
+    {
+        IOnSeekBarChangeListener listener;
+
+        public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public void SetOnSeekBarChangeListener(IOnSeekBarChangeListener l)
+        {
+            listener = l;
+        }
+
+        // The user drags the thumb to a position.
+        internal void Drag(int progress)
+        {
+            listener?.OnStartTrackingTouch(this);
+            Progress = Math.Max(0, Math.Min(Max, progress));
+            listener?.OnProgressChanged(this, Progress, true);
+            listener?.OnStopTrackingTouch(this);
+        }
+
+        public interface IOnSeekBarChangeListener
+        {
+            void OnProgressChanged(SeekBar seekBar, int progress, bool fromUser);
+
+            void OnStartTrackingTouch(SeekBar seekBar);
+
+            void OnStopTrackingTouch(SeekBar seekBar);
+        }
+    }
+
+    public class LinearLayout : ViewGroup
+    {
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1,
+    }
+
+    public class Toast : Java.Lang.Object
+    {
+        string text;
+
+        public static Toast MakeText(Context context, string text, ToastLength duration)
+        {
+            return new Toast { text = text };
+        }
+
+        public void Show()
+        {
+            Device.Current.ShowToast(text);
+        }
+    }
+
+    public enum ChoiceMode
+    {
+        None = 0,
+        Single = 1,
+        Multiple = 2,
+    }
+
+    public enum TranscriptMode
+    {
+        Disabled = 0,
+        Normal = 1,
+    }
+
+    public interface IAdapter
+    {
+        int Count { get; }
+    }
+
+    public interface IListAdapter : IAdapter
+    {
+    }
+
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
+    {
+        internal event Action Changed;
+
+        public abstract int Count { get; }
+
+        public virtual int ViewTypeCount => 1;
+
+        public abstract Java.Lang.Object GetItem(int position);
+
+        public abstract long GetItemId(int position);
+
+        public virtual int GetItemViewType(int position) => 0;
+
+        public abstract View GetView(int position, View convertView, ViewGroup parent);
+
+        public void NotifyDataSetChanged()
+        {
+            Changed?.Invoke();
+        }
+    }
+
+    public abstract class BaseAdapter<T> : BaseAdapter
+    {
+        public BaseAdapter()
+        {
+        }
+
+        public abstract T this[int position] { get; }
+
+        public override Java.Lang.Object GetItem(int position) => null;
+    }
+
+    public abstract class AdapterView : ViewGroup
+    {
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public event EventHandler<ItemClickEventArgs> ItemClick;
+
+        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
+
+        public int FirstVisiblePosition => 0;
+
+        public bool PerformItemClick(View view, int position, long id)
+        {
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return ItemClick != null;
+        }
+
+        internal bool PerformItemLongClick(View view, int position, long id)
+        {
+            var e = new ItemLongClickEventArgs(true, this, view, position, id);
+            ItemLongClick?.Invoke(this, e);
+            return ItemLongClick != null && e.Handled;
+        }
+
+        public class ItemClickEventArgs : EventArgs
+        {
+            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
+
+        public class ItemLongClickEventArgs : EventArgs
+        {
+            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id)
+            {
+                Handled = handled;
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public bool Handled { get; set; }
+
+            public AdapterView Parent { get; }
+
+            public View View { get; }
+
+            public int Position { get; }
+
+            public long Id { get; }
+        }
+    }
+
+    public abstract class AdapterView<T> : AdapterView where T : IAdapter
+    {
+        protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public abstract T Adapter { get; set; }
+    }
+
+    public abstract class AbsListView : AdapterView<IListAdapter>
+    {
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public ChoiceMode ChoiceMode { get; set; }
+
+        public TranscriptMode TranscriptMode { get; set; }
+    }
+
+    // Every row is laid out at once; SetSelection records the row the list is scrolled to.
+    public class ListView : AbsListView
+    {
+        IListAdapter adapter;
+
+        public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public override IListAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                if (adapter is BaseAdapter old)
+                {
+                    old.Changed -= Layout;
+                }
+                adapter = value;
+                if (adapter is BaseAdapter added)
+                {
+                    added.Changed += Layout;
+                }
+                Layout();
+            }
+        }
+
+        public int HeaderViewsCount => 0;
+
+        internal int SelectionPosition;
+
+        public void SetSelection(int position)
+        {
+            SelectionPosition = position;
+        }
+
+        // Rows are made again by the adapter; a row keeps its view when its view type is unchanged, as ListView recycles.
+        void Layout()
+        {
+            var a = adapter as BaseAdapter;
+            var old = Children.ToList();
+            var oldTypes = RowTypes;
+            RemoveAllViews();
+            RowTypes = new List<int>();
+            for (int i = 0; a != null && i < a.Count; i++)
+            {
+                int type = a.GetItemViewType(i);
+                AddView(a.GetView(i, i < old.Count && oldTypes[i] == type ? old[i] : null, this));
+                RowTypes.Add(type);
+            }
+        }
+
+        List<int> RowTypes = new List<int>();
+
+        internal override string Describe() => SelectionPosition > 0 ? "(scrolled to row " + SelectionPosition + ")" : null;
+    }
+
+    public class ShareActionProvider : Java.Lang.Object
+    {
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Android.Runtime;
+using AndroidHost;
+using institute;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace institute.Tests
+{
+    // Starts the app as the host starts it, on a new data folder, against a server stand-in on a free port.
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly string Root = Path.Combine(Path.GetTempPath(), "institute-test-" + Guid.NewGuid().ToString("N"));
+        protected readonly InstituteServer.Server Server;
+        protected Device Device;
+        protected DeviceConsole Console;
+
+        protected AppTest()
+        {
+            Directory.CreateDirectory(ServerData);
+            Server = new InstituteServer.Server(ServerData);
+            Server.Start();
+            Environment.SetEnvironmentVariable("INSTITUTE_SERVER_URL", Server.Url);
+        }
+
+        protected string ServerData => Path.Combine(Root, "server");
+
+        protected MainState AppState => ((MainApp)Device.App).AppState;
+
+        protected string Start()
+        {
+            Device = Device.Start(new MainApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer), typeof(Home), Path.Combine(Root, "device"));
+            Console = new DeviceConsole(Device);
+            Device.Settle(1500);
+            return Console.Screen();
+        }
+
+        public void Dispose()
+        {
+            Device?.Dispose();
+            Server.Dispose();
+            Assert.Empty(Device?.Errors ?? new System.Collections.Generic.List<Exception>());
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
