@@ -34,6 +34,11 @@ namespace AppLib
             return Preferences.GetBoolean("SyncPending", false);
         }
 
+        public static void SetSyncPending(bool pending)
+        {
+            Preferences.Edit().PutBoolean("SyncPending", pending).Commit();
+        }
+
         // Posts newer than this date, set by the institute, are not deleted. A year of 2000 or less means no limit.
         public static DateTime GetMsgDeleteDt()
         {

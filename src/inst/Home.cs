@@ -38,7 +38,15 @@ namespace institute
             FindViewById<Button>(Resource.Id.btnStudentZone).Click += (s, e) => ShowFragment(new StudentZoneFragment());
             FindViewById<Button>(Resource.Id.btnTheSchool).Click += (s, e) => ShowFragment(new TheSchoolFragment());
 
-            ShowFragment(new MessageFragment());
+            // A link to open, for example from a notification, is opened by The School.
+            if (string.IsNullOrEmpty(Intent.GetStringExtra("targetLink")))
+            {
+                ShowFragment(new MessageFragment());
+            }
+            else
+            {
+                ShowFragment(new TheSchoolFragment());
+            }
         }
 
         void ShowFragment(AndroidX.Fragment.App.Fragment fragment)
@@ -111,6 +119,18 @@ namespace institute
         {
             switch (item.ItemId)
             {
+                case Resource.Id.message_refresh:
+                    messageFragment?.InitMessageSync(true);
+                    break;
+                case Resource.Id.message_new_text:
+                    StartActivity(new Intent(this, typeof(TextMessage)));
+                    break;
+                case Resource.Id.message_new_photo:
+                    StartActivity(new Intent(this, typeof(GalleryPhotoMessage)));
+                    break;
+                case Resource.Id.message_new_file:
+                    StartActivity(new Intent(this, typeof(FileMessage)));
+                    break;
                 case Resource.Id.message_delete_all:
                     messageFragment?.InitDeleteAllPosts();
                     break;

@@ -29,6 +29,18 @@ namespace institute.Tests
 
         protected MainState AppState => ((MainApp)Device.App).AppState;
 
+        protected string DeviceFiles => Path.Combine(Root, "device", "files");
+
+        // The app's database, also before the app starts.
+        protected AppLib.InstituteDal Dal => new AppLib.InstituteDal(Path.Combine(Directory.CreateDirectory(DeviceFiles).FullName, "institute.db"));
+
+        // Writes one of the app's "general" preferences, as the device keeps them, also before the app starts.
+        protected void SetPreference(string key, string value)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Root, "device", "shared_prefs")).FullName;
+            File.AppendAllLines(Path.Combine(folder, "general.xml"), new[] { key + "=" + value });
+        }
+
         protected string Start()
         {
             Device = Device.Start(new MainApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer), typeof(Home), Path.Combine(Root, "device"));

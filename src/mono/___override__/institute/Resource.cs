@@ -1485,6 +1485,14 @@ namespace institute {
 			
 			public const int webView = 2131296995;
 			
+			public const int message_refresh = 2131296996;
+			
+			public const int message_new_text = 2131296997;
+			
+			public const int message_new_photo = 2131296998;
+			
+			public const int message_new_file = 2131296999;
+			
 			static Id ()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues ();
