@@ -545,9 +545,20 @@ namespace AndroidX.AppCompat.App
         {
             readonly AlertDialog dialog;
 
+            public Builder(Context context)
+            {
+                dialog = new AlertDialog(context);
+            }
+
             public Builder(Context context, int themeResId)
             {
                 dialog = new AlertDialog(context);
+            }
+
+            public Builder SetView(Android.Views.View view)
+            {
+                dialog.ContentView = view;
+                return this;
             }
 
             public Builder SetTitle(string title)

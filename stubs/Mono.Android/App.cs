@@ -237,6 +237,7 @@ namespace Android.App
         internal string DialogMessage;
         internal readonly List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>> Buttons = new List<KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
         internal bool IsCancelable = true;
+        internal View ContentView;
 
         public Dialog(Context context)
         {

@@ -12,6 +12,7 @@ namespace Android.Content
         public const string AudioService = "audio";
         public const string ClipboardService = "clipboard";
         public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
         public const string PowerService = "power";
 
@@ -24,6 +25,8 @@ namespace Android.Content
         public virtual Android.Content.Res.AssetManager Assets => new Android.Content.Res.AssetManager();
 
         public virtual Java.IO.File FilesDir => new Java.IO.File(Device.Current.FilesPath);
+
+        public virtual ContentResolver ContentResolver => new ContentResolver();
 
         public virtual void StartActivity(Intent intent)
         {
@@ -60,6 +63,15 @@ namespace Android.Content
     {
     }
 
+    // Opens file:// URIs and the content:// URIs that the FileProvider gave out.
+    public class ContentResolver : Java.Lang.Object
+    {
+        public Stream OpenInputStream(Android.Net.Uri uri)
+        {
+            return File.OpenRead(uri.Scheme == "file" ? uri.Path : Device.Current.ContentFiles[uri.ToString()]);
+        }
+    }
+
     public enum FileCreationMode
     {
         Private = 0,
@@ -86,6 +98,7 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ActionMyPackageReplaced = "android.intent.action.MY_PACKAGE_REPLACED";
         public const string ActionPackageReplaced = "android.intent.action.PACKAGE_REPLACED";
@@ -406,6 +419,8 @@ namespace Android.Net
         public string Scheme => ToString().Split(':')[0];
 
         public string Path => new System.Uri(ToString()).AbsolutePath;
+
+        public string LastPathSegment => Path.Split('/').Last();
 
         class StringUri : Uri
         {

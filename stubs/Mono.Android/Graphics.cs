@@ -36,6 +36,16 @@ namespace Android.Graphics
             Sk.Dispose();
         }
 
+        public Bitmap Copy(Config config, bool isMutable)
+        {
+            return new Bitmap(Sk.Copy());
+        }
+
+        public sealed class Config : Java.Lang.Object
+        {
+            public static Config Argb8888 { get; } = new Config();
+        }
+
         public enum CompressFormat
         {
             Jpeg = 0,
@@ -49,6 +59,12 @@ namespace Android.Graphics
         {
             var bitmap = File.Exists(pathName) ? SKBitmap.Decode(pathName) : null;
             return bitmap == null ? null : new Bitmap(bitmap);
+        }
+
+        // A drawable of the app, from Resources/drawable in the output folder.
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
+        {
+            return DecodeFile(Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", AndroidHost.AppResources.Name("drawable", id) + ".png"));
         }
 
         public static Task<Bitmap> DecodeFileAsync(string pathName)
@@ -70,6 +86,8 @@ namespace Android.Graphics
 
         public static Color Black => new Color(unchecked((int)0xFF000000));
 
+        public static Color Transparent => new Color(0);
+
         public byte A => (byte)(argb >> 24);
 
         public byte R => (byte)(argb >> 16);
@@ -88,6 +106,75 @@ namespace Android.Graphics
         }
 
         public override string ToString() => "#" + argb.ToString("X8");
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        readonly SKCanvas canvas;
+
+        public Canvas(Bitmap bitmap)
+        {
+            canvas = new SKCanvas(bitmap.Sk);
+        }
+
+        public void DrawText(string text, float x, float y, Paint paint)
+        {
+            canvas.DrawText(text, x, y, paint.TextAlign.Sk, paint.Font, paint.Sk);
+            canvas.Flush();
+        }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        internal readonly SKPaint Sk = new SKPaint();
+        internal readonly SKFont Font = new SKFont(SKTypeface.Default);
+
+        public bool AntiAlias
+        {
+            get => Sk.IsAntialias;
+            set => Sk.IsAntialias = value;
+        }
+
+        public Color Color
+        {
+            get => new Color((int)(uint)Sk.Color);
+            set => Sk.Color = (SKColor)(uint)value.ToArgb();
+        }
+
+        public int Alpha
+        {
+            get => Sk.Color.Alpha;
+            set => Sk.Color = Sk.Color.WithAlpha((byte)value);
+        }
+
+        public float TextSize
+        {
+            get => Font.Size;
+            set => Font.Size = value;
+        }
+
+        public Align TextAlign { get; set; } = Align.Left;
+
+        public float MeasureText(string text)
+        {
+            return Font.MeasureText(text, Sk);
+        }
+
+        public sealed class Align : Java.Lang.Object
+        {
+            internal readonly SKTextAlign Sk;
+
+            Align(SKTextAlign align)
+            {
+                Sk = align;
+            }
+
+            public static Align Left { get; } = new Align(SKTextAlign.Left);
+
+            public static Align Center { get; } = new Align(SKTextAlign.Center);
+
+            public static Align Right { get; } = new Align(SKTextAlign.Right);
+        }
     }
 
     public class RectF : Java.Lang.Object

@@ -116,6 +116,15 @@ namespace Android.Views.InputMethods
 {
     public class InputMethodManager : Java.Lang.Object
     {
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
+        {
+            return true;
+        }
+    }
+
+    public enum HideSoftInputFlags
+    {
+        None = 0,
     }
 }
 

@@ -70,6 +70,8 @@ namespace Android.Views
 
         public Android.Content.Res.Resources Resources => new Android.Content.Res.Resources();
 
+        public Android.OS.IBinder WindowToken => null;
+
         internal Android.Graphics.Color? BackgroundColor;
 
         public void SetBackgroundResource(int resid)

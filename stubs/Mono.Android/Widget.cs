@@ -25,8 +25,14 @@ namespace Android.Widget
         public string Text
         {
             get => text;
-            set => text = value ?? "";
+            set
+            {
+                text = value ?? "";
+                TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text, 0, 0, text.Length));
+            }
         }
+
+        public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
 
         public Android.Text.Method.ITransformationMethod TransformationMethod { get; set; }
 
@@ -40,6 +46,50 @@ namespace Android.Widget
         }
 
         public Button(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
+    public abstract class CompoundButton : Button
+    {
+        bool isChecked;
+
+        protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Click += (s, e) => Checked = !Checked;
+        }
+
+        public bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked != value)
+                {
+                    isChecked = value;
+                    CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+                }
+            }
+        }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        internal override string Describe() => (isChecked ? "[x] " : "[ ] ") + base.Describe();
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(bool isChecked)
+            {
+                IsChecked = isChecked;
+            }
+
+            public bool IsChecked { get; }
+        }
+    }
+
+    public class CheckBox : CompoundButton
+    {
+        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
     }
@@ -140,7 +190,17 @@ namespace Android.Widget
             listener?.OnStartTrackingTouch(this);
             Progress = Math.Max(0, Math.Min(Max, progress));
             listener?.OnProgressChanged(this, Progress, true);
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, true));
             listener?.OnStopTrackingTouch(this);
+        }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public class ProgressChangedEventArgs : EventArgs
+        {
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
+            {
+            }
         }
 
         public interface IOnSeekBarChangeListener
@@ -210,6 +270,10 @@ namespace Android.Widget
     {
     }
 
+    public interface ISpinnerAdapter : IAdapter
+    {
+    }
+
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
     {
         internal event Action Changed;
@@ -253,6 +317,8 @@ namespace Android.Widget
 
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+
         public int FirstVisiblePosition => 0;
 
         public bool PerformItemClick(View view, int position, long id)
@@ -266,6 +332,18 @@ namespace Android.Widget
             var e = new ItemLongClickEventArgs(true, this, view, position, id);
             ItemLongClick?.Invoke(this, e);
             return ItemLongClick != null && e.Handled;
+        }
+
+        internal void PerformItemSelected(int position)
+        {
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, position, position));
+        }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+            }
         }
 
         public class ItemClickEventArgs : EventArgs
@@ -387,7 +465,66 @@ namespace Android.Widget
         internal override string Describe() => SelectionPosition > 0 ? "(scrolled to row " + SelectionPosition + ")" : null;
     }
 
+    // Shows the selected item; the console's "item" selects another.
+    public class Spinner : AdapterView<ISpinnerAdapter>
+    {
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public override ISpinnerAdapter Adapter { get; set; }
+
+        public int SelectedItemPosition { get; private set; }
+
+        public void SetSelection(int position)
+        {
+            SelectedItemPosition = position;
+            PerformItemSelected(position);
+        }
+
+        internal override string Describe() => Adapter is ArrayAdapter a && a.Count > 0 ? "\"" + a.GetItem(SelectedItemPosition) + "\"" : null;
+    }
+
+    // The items' views are plain TextViews, whatever the item layout.
+    public class ArrayAdapter : BaseAdapter, ISpinnerAdapter
+    {
+        readonly Context context;
+        readonly string[] items;
+
+        ArrayAdapter(Context context, string[] items)
+        {
+            this.context = context;
+            this.items = items;
+        }
+
+        public static ArrayAdapter CreateFromResource(Context context, int textArrayResId, int textViewResId)
+        {
+            return new ArrayAdapter(context, context.Resources.GetStringArray(textArrayResId));
+        }
+
+        public override int Count => items.Length;
+
+        public override Java.Lang.Object GetItem(int position) => items[position];
+
+        public override long GetItemId(int position) => position;
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            return new TextView(context) { Text = items[position] };
+        }
+    }
+
     public class ShareActionProvider : Java.Lang.Object
     {
+    }
+}
+
+namespace Android.Text
+{
+    public class TextChangedEventArgs : EventArgs
+    {
+        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
+        {
+        }
     }
 }

@@ -62,6 +62,9 @@ namespace AndroidHost
 
         public List<Exception> Errors { get; } = new List<Exception>();
 
+        // Intents of the services started, in order.
+        public List<Intent> StartedServices { get; } = new List<Intent>();
+
         public string Clipboard { get; set; }
 
         public int MusicVolume { get; set; } = 7;
@@ -305,6 +308,7 @@ namespace AndroidHost
         {
             Post(() =>
             {
+                StartedServices.Add(intent);
                 if (!services.TryGetValue(intent.Component, out var service))
                 {
                     service = (Service)Activator.CreateInstance(intent.Component);
@@ -349,6 +353,8 @@ namespace AndroidHost
                     return new ClipboardManager();
                 case Context.ConnectivityService:
                     return new Android.Net.ConnectivityManager();
+                case Context.InputMethodService:
+                    return new Android.Views.InputMethods.InputMethodManager();
                 case Context.NotificationService:
                     return new NotificationManager();
                 case Context.PowerService:

@@ -126,7 +126,9 @@ namespace AndroidHost
             {
                 root = Visible(root).OfType<AdapterView>().First().GetChildAt(row.Value) ?? throw new ArgumentException("no row " + row);
             }
-            return Visible(root).FirstOrDefault(v => v.Id == id) ?? throw new ArgumentException("no visible view " + idName);
+            // The top dialog's view is searched first.
+            var dialogView = row == null ? device.Dialogs.LastOrDefault()?.ContentView : null;
+            return Visible(dialogView).Concat(Visible(root)).FirstOrDefault(v => v.Id == id) ?? throw new ArgumentException("no visible view " + idName);
         }
 
         // A touch goes to the innermost view that listens for it, or to the list row it falls in.
@@ -158,6 +160,9 @@ namespace AndroidHost
         {
             switch (view)
             {
+                case Spinner spinner:
+                    spinner.SetSelection(position);
+                    break;
                 case AdapterView list when longTouch:
                     list.PerformItemLongClick(list.GetChildAt(position), position, position);
                     break;
@@ -276,6 +281,7 @@ namespace AndroidHost
                 {
                     text.AppendLine("[dialog] " + string.Join(" / ", new[] { dialog.DialogTitle, dialog.DialogMessage?.Replace("\r", "").Replace("\n", " ") }.Where(s => !string.IsNullOrEmpty(s)))
                         + (dialog.Buttons.Count > 0 ? "  buttons: " + string.Join(" | ", dialog.Buttons.Select(b => b.Key)) : ""));
+                    Print(text, dialog.ContentView, 1);
                 }
                 lock (device.Toasts)
                 {
