@@ -307,7 +307,7 @@ namespace institute
 							}
 						}
 
-						Fragments [match].Fragment.Deleted = true;
+						Fragments [match].Fragment?.Deleted = true;
 						Fragments.RemoveAt (match);
 						pageAdapter.NotifyDataSetChanged ();
 

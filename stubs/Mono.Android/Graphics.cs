@@ -24,6 +24,20 @@ namespace Android.Graphics
             return new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), new SKSamplingOptions(SKFilterMode.Linear)));
         }
 
+        // The part of the source drawn through the matrix, moved to the origin, as Android's CreateBitmap does.
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
+        {
+            var bounds = m.Sk.MapRect(SKRect.Create(width, height));
+            var result = new SKBitmap((int)Math.Round(bounds.Width), (int)Math.Round(bounds.Height), source.Sk.ColorType, source.Sk.AlphaType);
+            using (var canvas = new SKCanvas(result))
+            {
+                canvas.Translate(-bounds.Left, -bounds.Top);
+                canvas.Concat(m.Sk);
+                canvas.DrawBitmap(source.Sk, SKRect.Create(x, y, width, height), SKRect.Create(width, height));
+            }
+            return new Bitmap(result);
+        }
+
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
             var data = Sk.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
@@ -54,6 +68,17 @@ namespace Android.Graphics
         public static Task<Bitmap> DecodeFileAsync(string pathName)
         {
             return Task.Run(() => DecodeFile(pathName));
+        }
+    }
+
+    public class Matrix : Java.Lang.Object
+    {
+        internal SKMatrix Sk = SKMatrix.Identity;
+
+        public bool PostRotate(float degrees)
+        {
+            Sk = Sk.PostConcat(SKMatrix.CreateRotationDegrees(degrees));
+            return true;
         }
     }
 
@@ -124,5 +149,23 @@ namespace Android.Graphics.Drawables
         }
 
         internal int ResourceId { get; }
+
+        public virtual int IntrinsicWidth => SKBitmap.DecodeBounds(AndroidHost.AppResources.DrawableFile(ResourceId)).Width;
+
+        public virtual int IntrinsicHeight => SKBitmap.DecodeBounds(AndroidHost.AppResources.DrawableFile(ResourceId)).Height;
+    }
+
+    public class BitmapDrawable : Drawable
+    {
+        readonly Bitmap bitmap;
+
+        internal BitmapDrawable(Bitmap bitmap) : base(0)
+        {
+            this.bitmap = bitmap;
+        }
+
+        public override int IntrinsicWidth => bitmap.Width;
+
+        public override int IntrinsicHeight => bitmap.Height;
     }
 }

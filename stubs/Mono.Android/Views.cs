@@ -60,6 +60,8 @@ namespace Android.Views
 
         public int Width => 1080;
 
+        public int Height => 1920;
+
         public float Alpha { get; set; } = 1;
 
         public float TranslationX { get; set; }

@@ -69,6 +69,8 @@ namespace Android.Widget
         {
         }
 
+        public Android.Graphics.Drawables.Drawable Drawable => ImageBitmap != null ? new Android.Graphics.Drawables.BitmapDrawable(ImageBitmap) : ImageResource != 0 ? new Android.Graphics.Drawables.Drawable(ImageResource) : null;
+
         public virtual void SetImageResource(int resId)
         {
             ImageResource = resId;

@@ -117,6 +117,8 @@ namespace AndroidHost
             }
         }
 
+        internal static string DrawableFile(int id) => Path.Combine(Folder, "drawable", Name("drawable", id) + ".png");
+
         internal static void InflateMenu(Context context, int menuId, Menu menu)
         {
             var name = Name("menu", menuId) ?? throw new ArgumentException("No menu with id " + menuId);
