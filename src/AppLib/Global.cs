@@ -20,6 +20,11 @@ namespace AppLib
             Preferences.Edit().PutInt("UnreadMessageCount", 0).Commit();
         }
 
+        public static void IncreaseUnreadMessageCount(int count)
+        {
+            Preferences.Edit().PutInt("UnreadMessageCount", GetUnreadMesageCount() + count).Commit();
+        }
+
         // 0: no connection; otherwise the connection's type + 1.
         public static int GetInternetConnectionType()
         {

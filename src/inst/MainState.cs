@@ -15,10 +15,7 @@ namespace institute
     {
         PowerManager.WakeLock wakeLock;
 
-        public string MessageFilesPath { get; set; }
         public string TempStoragePath { get; set; }
-        public InstituteDal Dal { get; set; }
-        public bool IsMsgSyncCallInProgress { get; set; }
         public bool FinishOnPause { get; set; }
 
         public string AppUrl { get; set; }
@@ -30,10 +27,8 @@ namespace institute
         public List<string> WhiteListedUrls { get; set; }
 
         public int AppInternalVersion { get; set; }
-        public string ApiUrl { get; set; }
         public string StorageUrl { get; set; }
         public string VolatileStorageId { get; set; }
-        public string InstCode { get; set; }
         public string InstTitle { get; set; }
         public string TrackingPageId { get; set; }
 

@@ -716,6 +716,40 @@ namespace AndroidX.Core.Content
 
 namespace AndroidX.Core.App
 {
+    public class NotificationCompat : Java.Lang.Object
+    {
+        public class Builder : Java.Lang.Object
+        {
+            readonly Android.App.Notification notification = new Android.App.Notification();
+
+            public Builder(Context context, string channelId)
+            {
+            }
+
+            public Builder SetSmallIcon(int icon)
+            {
+                return this;
+            }
+
+            public Builder SetContentTitle(string title)
+            {
+                notification.Title = title;
+                return this;
+            }
+
+            public Builder SetContentText(string text)
+            {
+                notification.Text = text;
+                return this;
+            }
+
+            public Android.App.Notification Build()
+            {
+                return notification;
+            }
+        }
+    }
+
     public static class ActivityCompat
     {
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)

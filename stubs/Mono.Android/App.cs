@@ -295,6 +295,34 @@ namespace Android.App
         {
             Device.Current.Notifications.Clear();
         }
+
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
+
+        // Shown in the status bar, that is in Device.Notifications, from the UI thread.
+        public void Notify(int id, Notification notification)
+        {
+            Device.Current.Post(() => Device.Current.Notifications[id] = notification.Title + ": " + notification.Text);
+        }
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        internal string Title;
+        internal string Text;
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+        }
+    }
+
+    public enum NotificationImportance
+    {
+        Default = 3,
     }
 
     public class ProgressDialog : Dialog

@@ -460,6 +460,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        O = 26,
         Tiramisu = 33,
         UpsideDownCake = 34,
     }

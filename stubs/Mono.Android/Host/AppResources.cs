@@ -181,6 +181,11 @@ namespace Android
 {
     public static class Resource
     {
+        public static class Drawable
+        {
+            public const int StatNotifyChat = 17301647;
+        }
+
         public static class Id
         {
             public const int Home = 16908332;
