@@ -54,7 +54,7 @@ namespace institute
             {
                 var s = settings.RootElement;
                 // The server's address can be pointed elsewhere, for example at a server stand-in on a free port.
-                string serverUrl = Environment.GetEnvironmentVariable("INSTITUTE_SERVER_URL") ?? s.GetProperty("ServerUrl").GetString();
+                string serverUrl = System.Environment.GetEnvironmentVariable("INSTITUTE_SERVER_URL") ?? s.GetProperty("ServerUrl").GetString();
                 Func<string, string> url = name => serverUrl.TrimEnd('/') + s.GetProperty(name).GetString();
 
                 InstCode = s.GetProperty("InstCode").GetString();

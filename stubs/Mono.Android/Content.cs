@@ -12,6 +12,7 @@ namespace Android.Content
         public const string AudioService = "audio";
         public const string ClipboardService = "clipboard";
         public const string ConnectivityService = "connectivity";
+        public const string DownloadService = "download";
         public const string NotificationService = "notification";
         public const string PowerService = "power";
 
@@ -104,6 +105,12 @@ namespace Android.Content
         public Intent(string action)
         {
             Action = action;
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
         }
 
         public Intent(Context packageContext, System.Type type)

@@ -131,19 +131,6 @@ namespace Android.Media
 
 namespace Android.Webkit
 {
-    public class WebView : Android.Views.ViewGroup
-    {
-        public WebView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        // The page's script calls a method of a JavaScript interface that the app added.
-        internal string CallJavascriptInterface(string name, string method, string[] args)
-        {
-            throw new InvalidOperationException("no JavaScript interface " + name);
-        }
-    }
-
     public class MimeTypeMap : Java.Lang.Object
     {
         static readonly Dictionary<string, string> Types = new Dictionary<string, string>

@@ -349,6 +349,8 @@ namespace AndroidHost
                     return new ClipboardManager();
                 case Context.ConnectivityService:
                     return new Android.Net.ConnectivityManager();
+                case Context.DownloadService:
+                    return new DownloadManager();
                 case Context.NotificationService:
                     return new NotificationManager();
                 case Context.PowerService:

@@ -182,6 +182,9 @@ namespace AndroidHost
                 case TextView textView:
                     textView.Text = text;
                     break;
+                case Android.Webkit.WebView webView:
+                    webView.FollowLink(text);
+                    break;
                 default:
                     throw new ArgumentException("cannot type into " + view.GetType().Name);
             }
