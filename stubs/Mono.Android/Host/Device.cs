@@ -353,6 +353,8 @@ namespace AndroidHost
                     return new ClipboardManager();
                 case Context.ConnectivityService:
                     return new Android.Net.ConnectivityManager();
+                case Context.DownloadService:
+                    return new DownloadManager();
                 case Context.InputMethodService:
                     return new Android.Views.InputMethods.InputMethodManager();
                 case Context.NotificationService:
