@@ -209,7 +209,7 @@ namespace institute
 
         public override int GetItemViewType(int position)
         {
-            if (posts[position].Type == 3 && posts[position].AudioDurationInMs != 0) //voice message
+            if (posts[position].Type == 3 && posts[position].AudioDurationInMs != 0 && !posts[position].IsTakenBack) //voice message
             {
                 return 4;
             }

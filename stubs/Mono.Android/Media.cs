@@ -28,6 +28,7 @@ namespace Android.Media
         int startPosition;
         DateTime startedAt;
         System.Threading.Timer endTimer;
+        int plays;
 
         public event EventHandler Completion;
 
@@ -81,7 +82,8 @@ namespace Android.Media
             IsPlaying = true;
             if (duration != int.MaxValue)
             {
-                endTimer = new System.Threading.Timer(_ => Device.Current.Post(End), null, Math.Max(0, duration - startPosition), System.Threading.Timeout.Infinite);
+                int play = ++plays;
+                endTimer = new System.Threading.Timer(_ => Device.Current.Post(() => End(play)), null, Math.Max(0, duration - startPosition), System.Threading.Timeout.Infinite);
             }
         }
 
@@ -92,9 +94,10 @@ namespace Android.Media
             endTimer?.Dispose();
         }
 
-        void End()
+        // Only the timer of the latest Start ends the sound; the clock may be a millisecond short of the end.
+        void End(int play)
         {
-            if (IsPlaying && CurrentPosition >= duration)
+            if (IsPlaying && play == plays)
             {
                 Pause();
                 Completion?.Invoke(this, EventArgs.Empty);

@@ -67,7 +67,7 @@ namespace AndroidHost
                     device.Run(() => Item(Find(words[1], null), int.Parse(words[2]), words[0] == "longitem"));
                     break;
                 case "type":
-                    device.Run(() => Type(Find(words[1], null), rest ?? ""));
+                    device.Run(() => Type(words[1], rest ?? ""));
                     break;
                 case "menu":
                     device.Run(() => Menu(words[1]));
@@ -172,12 +172,15 @@ namespace AndroidHost
             }
         }
 
-        static void Type(View view, string text)
+        void Type(string idName, string text)
         {
+            var view = Find(idName, null);
             switch (view)
             {
-                case SeekBar seekBar:
-                    seekBar.Drag(int.Parse(text));
+                case SeekBar _:
+                    // "MS [ROW]": drags the seek bar (of list row ROW) to MS.
+                    var values = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    ((SeekBar)Find(idName, values.Length > 1 ? int.Parse(values[1]) : null)).Drag(int.Parse(values[0]));
                     break;
                 case TextView textView:
                     textView.Text = text;
