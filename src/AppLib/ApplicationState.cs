@@ -14,6 +14,8 @@ namespace AppLib
 
         public string ThumbnailImagesPath { get; set; }
 
+        public string TempStoragePath { get; set; }
+
         public InstituteDal Dal { get; set; }
 
         public bool IsMsgSyncCallInProgress { get; set; }
@@ -21,6 +23,8 @@ namespace AppLib
         public string ApiUrl { get; set; }
 
         public string InstCode { get; set; }
+
+        public string InstTitle { get; set; }
 
         public int LastOpenedPostCount { get; set; }
 

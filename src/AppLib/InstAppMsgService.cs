@@ -38,8 +38,8 @@ namespace AppLib
 
         void DeleteLocalPosts(string postIds)
         {
-            string dataPath = FilesDir.AbsolutePath;
-            InstituteDal dal = new InstituteDal(Path.Combine(dataPath, "institute.db"));
+            ApplicationState state = ApplicationState.Current;
+            InstituteDal dal = state.Dal;
 
             List<Post> posts = dal.QueryRecords<Post>("select * from Post where IsDeleted = 0");
             if (!string.IsNullOrEmpty(postIds))
@@ -65,8 +65,8 @@ namespace AppLib
             {
                 if (dal.ExecuteScalerValue<int>("select count(*) from Post where IsDeleted = 0 and LocalImageFileName = ?", fileName) == 0)
                 {
-                    File.Delete(Path.Combine(dataPath, "messages", fileName));
-                    File.Delete(Path.Combine(dataPath, "thumbnails", fileName));
+                    File.Delete(Path.Combine(state.MessageFilesPath, fileName));
+                    File.Delete(Path.Combine(state.ThumbnailImagesPath, fileName));
                 }
             }
 

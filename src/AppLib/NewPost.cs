@@ -12,7 +12,7 @@ namespace AppLib
         // Copies a file that another app gave into the temp folder, under its own name.
         public static string CopyToTemp(Activity activity, Android.Net.Uri uri)
         {
-            string tempPath = Path.Combine((activity.Application as institute.MainApp).AppState.TempStoragePath, uri.LastPathSegment);
+            string tempPath = Path.Combine(ApplicationState.Current.TempStoragePath, uri.LastPathSegment);
             using (Stream input = activity.ContentResolver.OpenInputStream(uri))
             using (FileStream output = File.Create(tempPath))
             {
@@ -24,7 +24,7 @@ namespace AppLib
         // Saves the post, with the file moved into the messages folder, starts its sending and closes the composer.
         public static void Send(Activity activity, Post post, string filePath)
         {
-            institute.MainState appState = (activity.Application as institute.MainApp).AppState;
+            ApplicationState appState = ApplicationState.Current;
 
             post.Key = Guid.NewGuid().ToString("N");
             post.Direction = 2;

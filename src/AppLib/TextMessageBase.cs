@@ -223,7 +223,7 @@ namespace AppLib
                 paint.TextAlign = Paint.Align.Center;
                 paint.TextSize = bitmap.Height / 12f;
                 paint.Alpha = 255 * sbWatermark.Progress / sbWatermark.Max;
-                canvas.DrawText((Application as institute.MainApp).AppState.InstTitle, bitmap.Width / 2f, bitmap.Height - margin / 2, paint);
+                canvas.DrawText(ApplicationState.Current.InstTitle, bitmap.Width / 2f, bitmap.Height - margin / 2, paint);
             }
             return bitmap;
         }

@@ -15,7 +15,6 @@ namespace institute
     {
         PowerManager.WakeLock wakeLock;
 
-        public string TempStoragePath { get; set; }
         public bool FinishOnPause { get; set; }
 
         public string AppUrl { get; set; }
@@ -29,7 +28,6 @@ namespace institute
         public int AppInternalVersion { get; set; }
         public string StorageUrl { get; set; }
         public string VolatileStorageId { get; set; }
-        public string InstTitle { get; set; }
         public string TrackingPageId { get; set; }
 
         public MainState(Context context)

@@ -90,7 +90,7 @@ namespace AndroidHost
                 case "js":
                     var target = words[1].Split('.');
                     var result = device.Run(() => Visible(device.TopActivity?.ContentView).OfType<Android.Webkit.WebView>().First().CallJavascriptInterface(target[0], target[1], words.Skip(2).ToArray()));
-                    device.Settle(quietMillis);
+                    device.Settle(quietMillis, quietMillis + 3000);
                     return (result == null ? "" : "js: " + result + "\n") + Screen();
                 case "wait":
                     Thread.Sleep(int.Parse(words[1]));
@@ -98,7 +98,7 @@ namespace AndroidHost
                 default:
                     throw new ArgumentException("unknown command " + words[0]);
             }
-            device.Settle(quietMillis);
+            device.Settle(quietMillis, quietMillis + 3000);
             return Screen();
         }
 
