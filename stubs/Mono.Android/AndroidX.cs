@@ -61,8 +61,6 @@ namespace AndroidX.Fragment.App
 
         public View View { get; internal set; }
 
-        public bool IsAdded => Activity != null;
-
         public virtual void OnAttach(Context context)
         {
             if (context is Android.App.Activity activity)
@@ -101,15 +99,7 @@ namespace AndroidX.Fragment.App
         {
         }
 
-        public virtual void OnDestroyView()
-        {
-        }
-
         public virtual void OnDestroy()
-        {
-        }
-
-        public virtual void OnDetach()
         {
         }
 
@@ -154,10 +144,8 @@ namespace AndroidX.Fragment.App
                         OnStop();
                         break;
                     case Created:
-                        OnDestroyView();
                         Container?.RemoveView(View);
                         OnDestroy();
-                        OnDetach();
                         View = null;
                         Activity = null;
                         break;
@@ -434,10 +422,6 @@ namespace AndroidX.ViewPager.Widget
 
         public interface IOnPageChangeListener
         {
-            void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels);
-
-            void OnPageScrollStateChanged(int state);
-
             void OnPageSelected(int position);
         }
 
@@ -448,14 +432,6 @@ namespace AndroidX.ViewPager.Widget
 
         public class SimpleOnPageChangeListener : Java.Lang.Object, IOnPageChangeListener
         {
-            public virtual void OnPageScrolled(int position, float positionOffset, int positionOffsetPixels)
-            {
-            }
-
-            public virtual void OnPageScrollStateChanged(int state)
-            {
-            }
-
             public virtual void OnPageSelected(int position)
             {
             }

@@ -37,8 +37,6 @@ namespace Android.App
 
         public Application Application => Device.Current.App;
 
-        public bool IsFinishing { get; internal set; }
-
         public string Title { get; set; }
 
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
@@ -108,10 +106,6 @@ namespace Android.App
             return false;
         }
 
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
-        {
-        }
-
         public void SetContentView(int layoutResID)
         {
             ContentView = LayoutInflater.Inflate(layoutResID, null);
@@ -134,7 +128,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             Device.Current.Post(() => Device.Current.FinishActivity(this));
         }
 
@@ -186,7 +179,6 @@ namespace Android.App
     public enum StartCommandResult
     {
         NotSticky = 2,
-        Sticky = 1,
     }
 
     [Flags]
@@ -231,7 +223,7 @@ namespace Android.App
     }
 
     // A dialog is a window over the activity; the device console shows it and its buttons.
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         internal string DialogTitle;
         internal string DialogMessage;
@@ -283,11 +275,6 @@ namespace Android.App
             }
             Dismiss();
         }
-    }
-
-    public interface IDialogInterface
-    {
-        void Dismiss();
     }
 
     public class NotificationManager : Java.Lang.Object

@@ -15,7 +15,6 @@ namespace Android.Content
         public const string DownloadService = "download";
         public const string InputMethodService = "input_method";
         public const string NotificationService = "notification";
-        public const string PowerService = "power";
 
         public virtual Context ApplicationContext => Device.Current.App;
 
@@ -82,10 +81,7 @@ namespace Android.Content
     {
         public ComponentName(Context context, Type cls)
         {
-            ClassName = cls.FullName;
         }
-
-        public string ClassName { get; }
     }
 
     [Flags]
@@ -159,8 +155,6 @@ namespace Android.Content
 
         public int GetIntExtra(string name, int defaultValue) => Extras.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
 
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;
-
         public Intent SetType(string type)
         {
             Type = type;
@@ -216,7 +210,6 @@ namespace Android.Content
     public enum IntentFilterPriority
     {
         HighPriority = 1000,
-        LowPriority = -1000,
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -248,7 +241,6 @@ namespace Android.Content
     public enum TrimMemory
     {
         Complete = 80,
-        UiHidden = 20,
     }
 
     public class DialogClickEventArgs : EventArgs
@@ -280,13 +272,9 @@ namespace Android.Content
 
         ISharedPreferencesEditor PutInt(string key, int value);
 
-        ISharedPreferencesEditor PutLong(string key, long value);
-
         ISharedPreferencesEditor PutBoolean(string key, bool value);
 
         bool Commit();
-
-        void Apply();
     }
 
     // Preferences kept as one "key=value" line each in a file under the data folder.
@@ -333,8 +321,6 @@ namespace Android.Content
 
         public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
 
-        public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
 
         public bool Commit()
@@ -350,11 +336,6 @@ namespace Android.Content
                 File.WriteAllLines(path, all.Select(e => e.Key + "=" + e.Value));
             }
             return true;
-        }
-
-        public void Apply()
-        {
-            Commit();
         }
     }
 }
@@ -397,7 +378,6 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1,
     }
 
@@ -456,7 +436,6 @@ namespace Android.Net
 
     public enum ConnectivityType
     {
-        Mobile = 0,
         Wifi = 1,
     }
 }
@@ -483,7 +462,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         O = 26,
-        Tiramisu = 33,
         UpsideDownCake = 34,
     }
 
@@ -501,7 +479,6 @@ namespace Android.OS
 
     public enum WakeLockFlags
     {
-        Partial = 1,
         ScreenDim = 6,
     }
 
@@ -539,21 +516,6 @@ namespace Android.OS
                     Device.Current.WakeLocks.Remove(tag);
                 }
             }
-        }
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public bool Post(Action action)
-        {
-            Device.Current.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Device.Current.PostDelayed(action, (int)delayMillis);
-            return true;
         }
     }
 }

@@ -45,11 +45,6 @@ namespace Android.Graphics
             return true;
         }
 
-        public void Recycle()
-        {
-            Sk.Dispose();
-        }
-
         public Bitmap Copy(Config config, bool isMutable)
         {
             return new Bitmap(Sk.Copy());
@@ -112,14 +107,6 @@ namespace Android.Graphics
         public static Color Black => new Color(unchecked((int)0xFF000000));
 
         public static Color Transparent => new Color(0);
-
-        public byte A => (byte)(argb >> 24);
-
-        public byte R => (byte)(argb >> 16);
-
-        public byte G => (byte)(argb >> 8);
-
-        public byte B => (byte)argb;
 
         public int ToArgb() => (int)argb;
 

@@ -50,8 +50,6 @@ namespace Java.IO
 
         public string AbsolutePath { get; }
 
-        public string Name => System.IO.Path.GetFileName(AbsolutePath);
-
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
     }
 }
@@ -61,8 +59,6 @@ namespace Android.Runtime
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     public interface IJavaObject : IDisposable

@@ -36,8 +36,6 @@ namespace Android.Media
 
         public bool IsPlaying { get; private set; }
 
-        public int Duration => duration;
-
         public int CurrentPosition => IsPlaying ? Math.Min(duration, startPosition + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds) : startPosition;
 
         string path;

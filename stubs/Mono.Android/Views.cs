@@ -42,8 +42,6 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public event EventHandler<LongClickEventArgs> LongClick;
-
         public Context Context { get; }
 
         public int Id { get; set; }
@@ -100,7 +98,7 @@ namespace Android.Views
 
         internal bool Clickable => ClickListener != null || Click != null;
 
-        internal bool LongClickable => LongClickListener != null || LongClick != null;
+        internal bool LongClickable => LongClickListener != null;
 
         public bool PerformClick()
         {
@@ -115,13 +113,7 @@ namespace Android.Views
 
         public bool PerformLongClick()
         {
-            if (LongClickListener != null)
-            {
-                return LongClickListener.OnLongClick(this);
-            }
-            var e = new LongClickEventArgs(true);
-            LongClick?.Invoke(this, e);
-            return LongClick != null && e.Handled;
+            return LongClickListener != null && LongClickListener.OnLongClick(this);
         }
 
         public T FindViewById<T>(int id) where T : View
@@ -161,16 +153,6 @@ namespace Android.Views
         public interface IOnLongClickListener
         {
             bool OnLongClick(View v);
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled)
-            {
-                Handled = handled;
-            }
-
-            public bool Handled { get; set; }
         }
     }
 

@@ -64,7 +64,7 @@ namespace Android.Webkit
         {
             int load = ++loads;
             Device.Current.Post(() => chromeClient?.OnProgressChanged(this, 10));
-            Task.Run(() => Fetch(url)).ContinueWith(t => Device.Current.Post(() =>
+            Fetch(url).ContinueWith(t => Device.Current.Post(() =>
             {
                 if (load == loads)
                 {
@@ -97,7 +97,7 @@ namespace Android.Webkit
             return m.Invoke(target, values)?.ToString();
         }
 
-        static Page Fetch(string url)
+        static async Task<Page> Fetch(string url)
         {
             bool isFile = url.StartsWith("file:", StringComparison.Ordinal);
             try
@@ -105,20 +105,20 @@ namespace Android.Webkit
                 var uri = new System.Uri(url);
                 if (isFile)
                 {
-                    return new Page { Type = MimeTypeMap.Singleton.GetMimeTypeFromExtension(MimeTypeMap.GetFileExtensionFromUrl(url)), Body = File.ReadAllBytes(uri.LocalPath) };
+                    return new Page { Type = MimeTypeMap.Singleton.GetMimeTypeFromExtension(MimeTypeMap.GetFileExtensionFromUrl(url)), Body = await File.ReadAllBytesAsync(uri.LocalPath) };
                 }
                 if (!Device.Current.Online)
                 {
                     return new Page { Error = "net::ERR_INTERNET_DISCONNECTED", Code = ClientError.Connect };
                 }
-                using (var response = Http.GetAsync(uri).Result)
+                using (var response = await Http.GetAsync(uri))
                 {
                     return new Page
                     {
                         Status = (int)response.StatusCode,
                         Type = response.Content.Headers.ContentType?.MediaType,
                         Disposition = response.Content.Headers.ContentDisposition?.ToString(),
-                        Body = response.Content.ReadAsByteArrayAsync().Result,
+                        Body = await response.Content.ReadAsByteArrayAsync(),
                     };
                 }
             }
@@ -239,7 +239,6 @@ namespace Android.App
 {
     public enum DownloadVisibility
     {
-        Visible = 0,
         VisibleNotifyCompleted = 1,
     }
 

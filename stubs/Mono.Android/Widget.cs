@@ -259,7 +259,6 @@ namespace Android.Widget
 
     public enum TranscriptMode
     {
-        Disabled = 0,
         Normal = 1,
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Android.Runtime;
 using AndroidHost;
 using institute;
@@ -16,6 +17,12 @@ namespace institute.Tests
         protected readonly InstituteServer.Server Server;
         protected Device Device;
         protected DeviceConsole Console;
+
+        static AppTest()
+        {
+            // The app, its services and the server stand-in share this process's thread pool; on two cores it grows too slowly.
+            ThreadPool.SetMinThreads(32, 32);
+        }
 
         protected AppTest()
         {
@@ -45,7 +52,15 @@ namespace institute.Tests
         {
             Device = Device.Start(new MainApp(IntPtr.Zero, JniHandleOwnership.DoNotTransfer), typeof(Home), Path.Combine(Root, "device"));
             Console = new DeviceConsole(Device);
-            Device.Settle(1500);
+            Device.WaitFor(() => !Console.Screen().Contains("llMessageStartup"));
+            return Console.Screen();
+        }
+
+        // Runs a console command, then waits until no dialog is up and the screen shows the text: work goes on on other threads.
+        protected string Execute(string command, string until)
+        {
+            Console.Execute(command);
+            Device.WaitFor(() => Device.Dialogs.Count == 0 && Console.Screen().Contains(until));
             return Console.Screen();
         }
 

@@ -36,7 +36,7 @@ namespace institute.Tests
             Console.Execute("menu message_new_text");
 
             Assert.Contains("TextView tvChar \"5\"", Console.Execute("type etMessage hello"));
-            string screen = Console.Execute("tap btnSendAsText");
+            string screen = Execute("tap btnSendAsText", "\"hello\"");
 
             Assert.StartsWith("== Home ==", screen);
             Assert.Contains("\"hello\"", screen);

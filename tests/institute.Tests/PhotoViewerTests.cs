@@ -48,13 +48,6 @@ namespace institute.Tests
 
         string PostFile(int id) => Dal.QueryRecord<Post>("select * from Post where ID = ?", id).LocalImageFileName;
 
-        string Execute(string command, string awaited)
-        {
-            Console.Execute(command);
-            Assert.True(Device.WaitFor(() => Device.Dialogs.Count == 0 && Console.Screen().Contains(awaited)), Console.Screen());
-            return Console.Screen();
-        }
-
         [Fact]
         public void TappedPhotoOpensGalleryOfDownloadedPhotosThatRotatesSharesAndOpens()
         {

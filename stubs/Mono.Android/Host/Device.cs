@@ -134,16 +134,6 @@ namespace AndroidHost
             }
         }
 
-        public void PostDelayed(Action action, int delayMillis)
-        {
-            Timer timer = null;
-            timer = new Timer(_ =>
-            {
-                timer.Dispose();
-                Post(action);
-            }, null, delayMillis, Timeout.Infinite);
-        }
-
         public void RunOnUiThread(Action action)
         {
             if (IsUiThread)
@@ -359,8 +349,6 @@ namespace AndroidHost
                     return new Android.Views.InputMethods.InputMethodManager();
                 case Context.NotificationService:
                     return new NotificationManager();
-                case Context.PowerService:
-                    return new Android.OS.PowerManager();
                 default:
                     return null;
             }
@@ -382,19 +370,9 @@ namespace AndroidHost
                 var prompt = new Dialog(activity);
                 prompt.DialogTitle = "Allow " + AppResources.Label + " to use " + string.Join(", ", permissions.Select(p => p.Split('.').Last())) + "?";
                 prompt.SetCancelable(false);
-                prompt.Buttons.Add(new KeyValuePair<string, EventHandler<DialogClickEventArgs>>("Allow", (s, e) => Answer(true)));
-                prompt.Buttons.Add(new KeyValuePair<string, EventHandler<DialogClickEventArgs>>("Don't allow", (s, e) => Answer(false)));
+                prompt.Buttons.Add(new KeyValuePair<string, EventHandler<DialogClickEventArgs>>("Allow", (s, e) => GrantedPermissions.UnionWith(permissions)));
+                prompt.Buttons.Add(new KeyValuePair<string, EventHandler<DialogClickEventArgs>>("Don't allow", null));
                 prompt.Show();
-
-                void Answer(bool granted)
-                {
-                    if (granted)
-                    {
-                        GrantedPermissions.UnionWith(permissions);
-                    }
-                    var results = permissions.Select(p => granted ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied).ToArray();
-                    activity.OnRequestPermissionsResult(requestCode, permissions, results);
-                }
             });
         }
 
