@@ -109,11 +109,6 @@ namespace AppLib
                 Toast.MakeText(this, "Type a message first.", ToastLength.Short).Show();
                 return false;
             }
-            if (EtMessage.Text.Length > MaxTextLength)
-            {
-                Toast.MakeText(this, "The message is longer than " + MaxTextLength + " characters.", ToastLength.Short).Show();
-                return false;
-            }
             return true;
         }
 

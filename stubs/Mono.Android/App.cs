@@ -31,6 +31,7 @@ namespace Android.App
     {
         internal View ContentView;
         internal Menu OptionsMenu;
+        internal bool Stopped;
         Window window;
 
         public Intent Intent { get; set; }

@@ -46,15 +46,15 @@ namespace institute.Tests
         }
 
         [Fact]
-        public void TextMessageRefusesEmptyAndTooLongTextAndCancelCloses()
+        public void TextMessageRefusesEmptyTextAndCancelCloses()
         {
             Start();
             Console.Execute("menu message_new_text");
 
             Assert.Contains("[toast] Type a message first.", Console.Execute("tap btnSendAsText"));
-            Console.Execute("type etMessage " + new string('a', 1001));
+            Console.Execute("type etMessage  ");
             string screen = Console.Execute("tap btnSendAsImage");
-            Assert.Contains("[toast] The message is longer than 1000 characters.", screen);
+            Assert.Contains("[toast] Type a message first.", screen);
             Assert.DoesNotContain("[dialog]", screen);
 
             Assert.StartsWith("== Home ==", Console.Execute("tap btnCancel"));

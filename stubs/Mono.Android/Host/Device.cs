@@ -224,17 +224,28 @@ namespace AndroidHost
                 }
                 var activity = (Activity)Activator.CreateInstance(intent.Component);
                 activity.Intent = intent;
-                activity.Title = intent.Component.GetCustomAttribute<ActivityAttribute>()?.Label ?? intent.Component.Name;
-                var below = TopActivity;
-                below?.PerformPause();
+                var attribute = intent.Component.GetCustomAttribute<ActivityAttribute>();
+                activity.Title = attribute?.Label ?? intent.Component.Name;
+                TopActivity?.PerformPause();
+                var below = Activities.Where(a => !a.Stopped).ToList();
                 Activities.Add(activity);
                 activity.PerformCreate(null);
                 activity.PerformStart();
                 activity.PerformResume();
                 var menu = new Menu();
                 activity.OptionsMenu = activity.OnCreateOptionsMenu(menu) ? menu : null;
-                below?.PerformStop();
+                // An activity with a dialog theme leaves the ones below it visible: they are paused, not stopped.
+                if (attribute?.Theme?.Contains("Dialog") != true)
+                {
+                    below.ForEach(Stop);
+                }
             });
+        }
+
+        static void Stop(Activity activity)
+        {
+            activity.PerformStop();
+            activity.Stopped = true;
         }
 
         internal void FinishActivity(Activity activity)
@@ -249,13 +260,20 @@ namespace AndroidHost
             {
                 activity.PerformPause();
             }
-            activity.PerformStop();
+            if (!activity.Stopped)
+            {
+                activity.PerformStop();
+            }
             activity.PerformDestroy();
             Activities.RemoveAt(index);
             if (top && TopActivity != null)
             {
-                TopActivity.PerformRestart();
-                TopActivity.PerformStart();
+                if (TopActivity.Stopped)
+                {
+                    TopActivity.PerformRestart();
+                    TopActivity.PerformStart();
+                    TopActivity.Stopped = false;
+                }
                 TopActivity.PerformResume();
             }
         }

@@ -220,11 +220,17 @@ namespace AndroidHost
                 return;
             }
             var item = activity.OptionsMenu?.FindItem(AppResources.Id("id", idName));
-            if (item == null || !item.IsVisible)
+            if (item == null || !item.IsVisible || !MenuShown(activity))
             {
                 throw new ArgumentException("no menu item " + idName);
             }
             activity.OnOptionsItemSelected(item);
+        }
+
+        // The options menu lives in the action bar's toolbar: it is hidden with it.
+        static bool MenuShown(Activity activity)
+        {
+            return (activity as AppCompatActivity)?.SupportActionBar?.Toolbar.IsShown != false;
         }
 
         void Button(string text)
@@ -274,7 +280,7 @@ namespace AndroidHost
                     {
                         items.Insert(0, "[home] Up");
                     }
-                    if (items.Count > 0)
+                    if (items.Count > 0 && MenuShown(activity))
                     {
                         text.AppendLine("menu: " + string.Join(" | ", items));
                     }
