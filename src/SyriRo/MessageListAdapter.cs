@@ -349,6 +349,7 @@ namespace institute
                         hhmm = postRecord.PostedAt.ToLocalTime().ToString("dd-MMM HH:mm");
                     }
                     view.FindViewById<TextView>(Resource.Id.txt_posted_date).Text = hhmm;
+                    view.FindViewById<TextView>(Resource.Id.txt_posted_date).Visibility = ViewStates.Visible;
                 }
             }
         }

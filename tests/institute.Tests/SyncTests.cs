@@ -66,6 +66,7 @@ namespace institute.Tests
             string screen = Console.Screen();
 
             Assert.Contains("School reopens on Monday", screen);
+            Assert.Matches("\"Can I come late\\?\"\\s+TextView txt_posted_date", screen);
             Assert.Contains("list_img_image [ic_post_downloading]", screen);
             Assert.Equal("3", Row(mine).Key);
             Assert.Contains("Can I come late?", File.ReadAllText(Path.Combine(ServerData, "posts", "demo", "3.json")));
