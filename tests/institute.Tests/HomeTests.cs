@@ -13,5 +13,20 @@ namespace institute.Tests
             Assert.Contains("TextView lbl_message_no_item \"No messages\"", screen);
             Assert.Contains("Button btnStudentZone", screen);
         }
+
+        [Fact]
+        public void BackFromAnotherScreenReturnsToMessagesThenCloses()
+        {
+            Start();
+
+            string screen = Console.Execute("tap btnTheSchool");
+            Assert.DoesNotContain("Toolbar toolbar", screen);
+            Assert.DoesNotContain("menu:", screen);
+
+            screen = Execute("back", "lbl_message_no_item");
+            Assert.Contains("Toolbar toolbar", screen);
+            Assert.Contains("[message_refresh] Refresh", screen);
+            Assert.StartsWith("== (no activity) ==", Console.Execute("back"));
+        }
     }
 }
