@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using Android.Views;
 using Android.Webkit;
 using Java.Interop;
@@ -96,24 +97,13 @@ namespace AppLib
         {
             try
             {
-                using (HttpClient client = new HttpClient())
+                HttpClient client = InstMsgSyncService.Http;
                 using (MemoryStream package = new MemoryStream())
                 {
                     using (HttpResponseMessage response = client.GetAsync(packageUrl, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult())
                     using (Stream input = response.EnsureSuccessStatusCode().Content.ReadAsStream())
                     {
-                        long length = response.Content.Headers.ContentLength ?? 0;
-                        byte[] buffer = new byte[64 * 1024];
-                        int read, percent = 0;
-                        while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
-                        {
-                            package.Write(buffer, 0, read);
-                            if (length > 0 && package.Length * 100 / length > percent)
-                            {
-                                percent = (int)(package.Length * 100 / length);
-                                onProgress(packageUrl, percent);
-                            }
-                        }
+                        FileSyncService.CopyAsync(input, package, response.Content.Headers.ContentLength ?? 0, percent => onProgress(packageUrl, percent), CancellationToken.None).GetAwaiter().GetResult();
                     }
 
                     using (ZipArchive zip = new ZipArchive(package))

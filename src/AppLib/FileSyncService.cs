@@ -169,7 +169,7 @@ namespace AppLib
         }
 
         // Copies the stream and reports the percentage copied each time it changes, from 0.
-        static async Task CopyAsync(Stream input, Stream output, long length, Action<int> onProgress, CancellationToken token)
+        internal static async Task CopyAsync(Stream input, Stream output, long length, Action<int> onProgress, CancellationToken token)
         {
             byte[] buffer = new byte[64 * 1024];
             long copied = 0;

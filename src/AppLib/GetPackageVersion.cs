@@ -24,8 +24,7 @@ namespace AppLib
         {
             try
             {
-                using (HttpClient client = new HttpClient())
-                using (HttpResponseMessage response = await client.GetAsync(url))
+                using (HttpResponseMessage response = await InstMsgSyncService.Http.GetAsync(url))
                 {
                     if (response.IsSuccessStatusCode)
                         Out = JsonSerializer.Deserialize<PackageVersion>(await response.Content.ReadAsStringAsync());

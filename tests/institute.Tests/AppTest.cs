@@ -56,6 +56,18 @@ namespace institute.Tests
             return Console.Screen();
         }
 
+        // A plain JPEG photo of the given size.
+        protected static string WriteJpeg(string path, int width, int height)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (var bitmap = new SkiaSharp.SKBitmap(width, height))
+            using (var stream = File.Create(path))
+            {
+                bitmap.Encode(stream, SkiaSharp.SKEncodedImageFormat.Jpeg, 80);
+            }
+            return path;
+        }
+
         // Runs a console command, then waits until no dialog is up and the screen shows the text: work goes on on other threads.
         protected string Execute(string command, string until)
         {

@@ -19,16 +19,6 @@ namespace institute.Tests
             Assert.Contains(Device.StartedServices, i => i.ToString() == "FileSyncService postId=" + key + " cmd=run");
         }
 
-        string WriteFile(string name, Action<Stream> write)
-        {
-            string path = Path.Combine(Root, name);
-            using (FileStream stream = File.Create(path))
-            {
-                write(stream);
-            }
-            return path;
-        }
-
         [Fact]
         public void TextMessageCountsAndSendsAsText()
         {
@@ -108,14 +98,7 @@ namespace institute.Tests
         [Fact]
         public void PhotoMessageShowsThePhotoAndSendsIt()
         {
-            string photo = WriteFile("photo.jpg", stream =>
-            {
-                using (SKBitmap bitmap = new SKBitmap(640, 480))
-                {
-                    bitmap.Erase(SKColors.Teal);
-                    bitmap.Encode(stream, SKEncodedImageFormat.Jpeg, 90);
-                }
-            });
+            string photo = WriteJpeg(Path.Combine(Root, "photo.jpg"), 640, 480);
             Start();
 
             Assert.Contains("[intent to another app] android.intent.action.GET_CONTENT type=image/*", Console.Execute("menu message_new_photo"));
@@ -135,7 +118,8 @@ namespace institute.Tests
         [Fact]
         public void FileMessageSendsThePickedFile()
         {
-            string file = WriteFile("file.pdf", stream => stream.Write(new byte[3000]));
+            string file = Path.Combine(Root, "file.pdf");
+            File.WriteAllBytes(file, new byte[3000]);
             Start();
 
             Console.Execute("menu message_new_file");

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using AppLib;
-using SkiaSharp;
 using Xunit;
 
 namespace institute.Tests
@@ -24,10 +23,7 @@ namespace institute.Tests
 
         protected void Jpeg(string folder, string name)
         {
-            using (var bitmap = new SKBitmap(40, 30))
-            {
-                File.WriteAllBytes(MessageFile(folder, name), bitmap.Encode(SKEncodedImageFormat.Jpeg, 80).ToArray());
-            }
+            WriteJpeg(MessageFile(folder, name), 40, 30);
         }
 
         // A silent 8 kHz 8-bit mono WAV file of the given length.

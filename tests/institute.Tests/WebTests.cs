@@ -210,13 +210,7 @@ namespace institute.Tests
             Run("js ErpApp.openLocalPhotoInViewer photos missing.jpg jpg");
             Assert.IsType<Home>(Device.TopActivity);
 
-            string photo = Path.Combine(DeviceFiles, "LocalData", "photos", "a.jpg");
-            Directory.CreateDirectory(Path.GetDirectoryName(photo));
-            using (var bitmap = new SkiaSharp.SKBitmap(4, 4))
-            using (var stream = File.Create(photo))
-            {
-                bitmap.Encode(stream, SkiaSharp.SKEncodedImageFormat.Jpeg, 80);
-            }
+            WriteJpeg(Path.Combine(DeviceFiles, "LocalData", "photos", "a.jpg"), 4, 4);
             Run("js ErpApp.openLocalPhotoInViewer photos a.jpg jpg Share Title");
             Assert.IsType<PhotoViewer>(Device.TopActivity);
         }

@@ -135,18 +135,18 @@ namespace AndroidHost
             }
         }
 
-        static IEnumerable<XElement> Values => Directory.GetFiles(Path.Combine(Folder, "values"), "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements());
+        static readonly Lazy<List<XElement>> Values = new Lazy<List<XElement>>(() => Directory.GetFiles(Path.Combine(Folder, "values"), "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList());
 
         internal static string Value(string kind, int id)
         {
             var name = Name(kind, id);
-            return Values.FirstOrDefault(e => e.Name.LocalName == kind && (string)e.Attribute("name") == name)?.Value ?? throw new ArgumentException("No " + kind + " " + name);
+            return Values.Value.FirstOrDefault(e => e.Name.LocalName == kind && (string)e.Attribute("name") == name)?.Value ?? throw new ArgumentException("No " + kind + " " + name);
         }
 
         internal static string[] Array(int id)
         {
             var name = Name("array", id);
-            return Values.First(e => e.Name.LocalName.EndsWith("array") && (string)e.Attribute("name") == name).Elements("item").Select(i => i.Value).ToArray();
+            return Values.Value.First(e => e.Name.LocalName.EndsWith("array") && (string)e.Attribute("name") == name).Elements("item").Select(i => i.Value).ToArray();
         }
 
         // The roots of the FileProvider's paths file: name to folder under the files folder.

@@ -275,7 +275,7 @@ namespace AndroidHost
                 {
                     Print(text, activity.ContentView, 0);
                     var compat = activity as AppCompatActivity;
-                    var items = (activity.OptionsMenu?.Items ?? new List<Android.Views.MenuItem>()).Where(i => i.IsVisible).Select(i => "[" + AppResources.Name("id", i.ItemId) + "] " + i.TitleFormatted).ToList();
+                    var items = Shown(activity.OptionsMenu).ToList();
                     if (compat?.SupportActionBar?.HomeAsUp == true)
                     {
                         items.Insert(0, "[home] Up");
@@ -286,7 +286,7 @@ namespace AndroidHost
                     }
                     if (compat?.SupportActionMode is AndroidX.AppCompat.View.ActionMode mode)
                     {
-                        text.AppendLine("action mode: \"" + mode.Title + "\" " + string.Join(" | ", mode.Menu.Items.Where(i => i.IsVisible).Select(i => "[" + AppResources.Name("id", i.ItemId) + "] " + i.TitleFormatted)));
+                        text.AppendLine("action mode: \"" + mode.Title + "\" " + string.Join(" | ", Shown(mode.Menu)));
                     }
                 }
                 foreach (var dialog in device.Dialogs)
@@ -315,6 +315,12 @@ namespace AndroidHost
                 }
                 return text.ToString().TrimEnd();
             });
+        }
+
+        // The visible items of a menu, with their ids.
+        static IEnumerable<string> Shown(Android.Views.Menu menu)
+        {
+            return (menu?.Items ?? new List<Android.Views.MenuItem>()).Where(i => i.IsVisible).Select(i => "[" + AppResources.Name("id", i.ItemId) + "] " + i.TitleFormatted);
         }
 
         static void Print(StringBuilder text, View view, int depth)
