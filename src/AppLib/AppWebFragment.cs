@@ -62,7 +62,7 @@ namespace AppLib
 
         public void OnDownloadStart(string url, string userAgent, string contentDisposition, string mimetype, long contentLength)
         {
-            string fileName = Path.GetFileName(new Uri(url).AbsolutePath);
+            string fileName = Path.GetFileName(Uri.UnescapeDataString(new Uri(url).AbsolutePath));
             if (string.IsNullOrEmpty(Path.GetExtension(fileName)))
                 fileName = AppDefDownloadFileName;
 

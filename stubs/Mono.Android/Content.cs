@@ -405,7 +405,7 @@ namespace Android.Net
 
         public string Scheme => ToString().Split(':')[0];
 
-        public string Path => new System.Uri(ToString()).AbsolutePath;
+        public string Path => System.Uri.UnescapeDataString(new System.Uri(ToString()).AbsolutePath);
 
         public string LastPathSegment => Path.Split('/').Last();
 

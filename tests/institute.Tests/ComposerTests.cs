@@ -19,6 +19,15 @@ namespace institute.Tests
             Assert.Contains(Device.StartedServices, i => i.ToString() == "FileSyncService postId=" + key + " cmd=run");
         }
 
+        // The server holds the post's record, under its name, and a byte-identical file.
+        void AssertSent(Post post, string file)
+        {
+            Assert.True(Device.WaitFor(() => Posts()[0].State == -2));
+            string key = Posts()[0].Key;
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(ServerData, "files", key)));
+            Assert.Contains("\"resName\":\"" + post.ResName + "\"", File.ReadAllText(Path.Combine(ServerData, "posts", "demo", key + ".json")));
+        }
+
         [Fact]
         public void TextMessageCountsAndSendsAsText()
         {
@@ -98,7 +107,7 @@ namespace institute.Tests
         [Fact]
         public void PhotoMessageShowsThePhotoAndSendsIt()
         {
-            string photo = WriteJpeg(Path.Combine(Root, "photo.jpg"), 640, 480);
+            string photo = WriteJpeg(Path.Combine(Root, "class photo.jpg"), 640, 480);
             Start();
 
             Assert.Contains("[intent to another app] android.intent.action.GET_CONTENT type=image/*", Console.Execute("menu message_new_photo"));
@@ -106,19 +115,20 @@ namespace institute.Tests
             Console.Execute("button Send");
 
             Post post = Assert.Single(Posts());
-            Assert.Equal((2, "photo.jpg"), (post.Type, post.ResName));
+            Assert.Equal((2, "class photo.jpg"), (post.Type, post.ResName));
             Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(AppState.MessageFilesPath, post.LocalImageFileName)));
             using (SKBitmap thumbnail = SKBitmap.Decode(Path.Combine(AppState.ThumbnailImagesPath, post.LocalImageFileName)))
             {
                 Assert.Equal(200, thumbnail.Width);
             }
             AssertUploadStarted(post);
+            AssertSent(post, photo);
         }
 
         [Fact]
         public void FileMessageSendsThePickedFile()
         {
-            string file = Path.Combine(Root, "file.pdf");
+            string file = Path.Combine(Root, "Homework week 3.pdf");
             File.WriteAllBytes(file, new byte[3000]);
             Start();
 
@@ -126,9 +136,10 @@ namespace institute.Tests
             Assert.StartsWith("== Home ==", Console.Execute("pick " + file));
 
             Post post = Assert.Single(Posts());
-            Assert.Equal((3, "file.pdf", "pdf", 3000L), (post.Type, post.ResName, post.FileExtension, post.FileSize));
+            Assert.Equal((3, "Homework week 3.pdf", "pdf", 3000L), (post.Type, post.ResName, post.FileExtension, post.FileSize));
             Assert.Equal(3000, new FileInfo(Path.Combine(AppState.MessageFilesPath, post.LocalImageFileName)).Length);
             AssertUploadStarted(post);
+            AssertSent(post, file);
         }
     }
 }

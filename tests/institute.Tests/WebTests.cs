@@ -33,7 +33,7 @@ namespace institute.Tests
         {
             WriteServerFile("site/index.html", "<html><head><title>Demo</title></head><body><a href=\"notices.html\">Notices</a></body></html>");
             WriteServerFile("site/notices.html", "<html><head><title>Notices</title></head><body></body></html>");
-            WriteServerFile("site/docs/timetable.pdf", "%PDF-1.1");
+            WriteServerFile("site/docs/exam plan.pdf", "%PDF-1.1");
             WriteServerFile("site/docs/notice", "%PDF-1.1");
         }
 
@@ -92,14 +92,14 @@ namespace institute.Tests
             Start();
             Run("tap btnTheSchool", "WebView browser");
 
-            string screen = Run("type browser docs/timetable.pdf", "bytes)");
+            string screen = Run("type browser docs/exam%20plan.pdf", "bytes)");
             Assert.Contains("== DocViewer ==", screen);
-            Assert.Contains("WebView webView " + Server.Url + "/site/docs/timetable.pdf (application/pdf, 8 bytes)", screen);
+            Assert.Contains("WebView webView " + Server.Url + "/site/docs/exam plan.pdf (application/pdf, 8 bytes)", screen);
             Run("back");
             Run("type browser docs/notice");
 
             string downloads = Path.Combine(Root, "device", "sdcard", "Download");
-            Assert.True(Device.WaitFor(() => File.Exists(Path.Combine(downloads, "timetable.pdf")) && File.Exists(Path.Combine(downloads, "document.pdf"))));
+            Assert.True(Device.WaitFor(() => File.Exists(Path.Combine(downloads, "exam plan.pdf")) && File.Exists(Path.Combine(downloads, "document.pdf"))));
             Assert.True(Device.WaitFor(() => Device.Notifications.Values.Count(n => n.StartsWith("School document: ")) == 2));
         }
 
