@@ -49,5 +49,10 @@ namespace AppLib
         {
             return new DateTime(Preferences.GetLong("MsgDeleteDt", 0), DateTimeKind.Utc);
         }
+
+        public static void SetMsgDeleteDt(DateTime deleteDt)
+        {
+            Preferences.Edit().PutLong("MsgDeleteDt", deleteDt.Ticks).Commit();
+        }
     }
 }

@@ -12,7 +12,7 @@ using AndroidX.LocalBroadcastManager.Content;
 
 namespace AppLib
 {
-    // Sends the text posts written on this device that wait to be sent, then fetches the institute's new posts.
+    // Sends the text posts written on this device that wait to be sent, then fetches the institute's new posts and its delete limit date.
     // Extra "src": "user" when the user asked for it, "background" when the new posts are to raise a notification.
     [Service]
     public class InstMsgSyncService : Service
@@ -52,6 +52,8 @@ namespace AppLib
                     }
 
                     int count = await FetchNewPostsAsync(state);
+                    DateTime? deleteDt = await Http.GetFromJsonAsync<DateTime?>(state.ApiUrl + "/msgdeletedt?inst=" + state.InstCode, Json);
+                    Global.SetMsgDeleteDt(deleteDt?.ToUniversalTime() ?? DateTime.MinValue);
                     Global.SetSyncPending(false);
                     if (count > 0)
                     {

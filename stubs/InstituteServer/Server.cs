@@ -1,4 +1,5 @@
 // Stands in for the institute's server, which can't be had here.
+using System.Globalization;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
@@ -7,7 +8,7 @@ using System.Text.Json.Nodes;
 
 namespace InstituteServer;
 
-/// <summary>HTTP on 127.0.0.1 over a data folder: packages, posts, post files and the school's site.</summary>
+/// <summary>HTTP on 127.0.0.1 over a data folder: packages, posts, post files, the delete limit date and the school's site.</summary>
 public class Server : IDisposable
 {
     static readonly JsonSerializerOptions Json = new JsonSerializerOptions(JsonSerializerDefaults.Web);
@@ -95,6 +96,11 @@ public class Server : IDisposable
         {
             long.TryParse(request.QueryString["after"], out long after);
             WriteJson(response, ReadPosts(inst).Where(p => long.Parse(p.Key) > after).ToList());
+        }
+        else if (method == "GET" && path == "/api/msgdeletedt" && IsName(inst))
+        {
+            string file = Path.Combine(root, "msgdeletedt", inst + ".txt");
+            WriteJson(response, File.Exists(file) ? DateTime.Parse(File.ReadAllText(file), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal) : null);
         }
         else if (method == "POST" && path == "/api/posts" && IsName(inst))
         {

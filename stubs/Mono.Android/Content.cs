@@ -272,6 +272,8 @@ namespace Android.Content
 
         ISharedPreferencesEditor PutInt(string key, int value);
 
+        ISharedPreferencesEditor PutLong(string key, long value);
+
         ISharedPreferencesEditor PutBoolean(string key, bool value);
 
         bool Commit();
@@ -320,6 +322,8 @@ namespace Android.Content
         public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 
         public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
+
+        public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
 
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
 

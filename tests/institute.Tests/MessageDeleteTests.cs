@@ -65,16 +65,35 @@ namespace institute.Tests
             Assert.False(File.Exists(MessageFile("thumbnails", "a.jpg")));
         }
 
+        // The institute's delete limit date on its server; null lifts it.
+        void SetServerLimit(DateTime? limit)
+        {
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(ServerData, "msgdeletedt")).FullName, "demo.txt");
+            if (limit == null)
+            {
+                File.Delete(file);
+                return;
+            }
+            File.WriteAllText(file, limit.Value.ToString("o"));
+        }
+
+        void Refresh()
+        {
+            Console.Execute("menu message_refresh");
+            Assert.True(Device.WaitFor(() => !AppState.IsMsgSyncCallInProgress));
+        }
+
         [Fact]
-        public void DeleteAllKeepsPostsNewerThanTheInstitutesLimit()
+        public void DeleteAllKeepsPostsNewerThanTheInstitutesLimitUntilTheInstituteLiftsIt()
         {
             DateTime limit = DateTime.UtcNow.AddDays(-1);
-            SetPreference("MsgDeleteDt", limit.Ticks.ToString());
+            SetServerLimit(limit);
             Dal.InsertRecord(new AppLib.Post { Type = 3, State = -2, Txt = "Old", LocalImageFileName = "old.pdf", PostedAt = limit.AddDays(-1) });
             File.WriteAllText(MessageFile("messages", "old.pdf"), "pdf");
             Add(1, "New");
             Start();
             var deleted = ListenForDeletes();
+            Refresh();
 
             string screen = Console.Execute("menu message_delete_all");
             Assert.Contains("[dialog] Delete all messages?  NOTE: Because of the limit set by institute, messages newer than " + limit.ToString("dd-MMM-yyyy") + " will not be deleted.", screen);
@@ -85,6 +104,14 @@ namespace institute.Tests
             Assert.Contains("\"New\"", Row(screen, 0));
             Assert.DoesNotContain("row 1:", screen);
             Assert.False(File.Exists(MessageFile("messages", "old.pdf")));
+
+            SetServerLimit(null);
+            Refresh();
+            screen = Console.Execute("menu message_delete_all");
+            Assert.DoesNotContain("NOTE", screen);
+            Console.Execute("button Delete");
+            Assert.True(Device.WaitFor(() => deleted.Keys.Count == 2));
+            Assert.Equal(0, PostsLeft);
         }
 
         [Fact]
