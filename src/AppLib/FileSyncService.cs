@@ -97,7 +97,7 @@ namespace AppLib
             }
         }
 
-        // The progress broadcasts carry the key that the list knows, also after an upload has given the post the server's key.
+        // The progress broadcasts carry the key that the list knows: a post written on this device keeps the key made on the device until it is sent whole.
         async Task TransferAsync(string key, CancellationToken token)
         {
             ApplicationState state = ApplicationState.Current;
@@ -126,19 +126,19 @@ namespace AppLib
 
         async Task UploadAsync(ApplicationState state, Post post, string key, CancellationToken token)
         {
-            // A key made on this device is no number: the server has no record of the post yet.
-            if (!long.TryParse(post.Key, out _))
+            if (post.ServerKey == null)
             {
                 await InstMsgSyncService.SendPostAsync(state, post, token);
             }
             if (post.Type != 1)
             {
                 var content = new FileContent(Path.Combine(state.MessageFilesPath, post.LocalImageFileName), percent => SetState(post.ID, key, percent), token);
-                using (HttpResponseMessage response = await InstMsgSyncService.Http.PutAsync(state.ApiUrl + "/files/" + post.Key, content, token))
+                using (HttpResponseMessage response = await InstMsgSyncService.Http.PutAsync(state.ApiUrl + "/files/" + post.ServerKey, content, token))
                 {
                     response.EnsureSuccessStatusCode();
                 }
             }
+            state.Dal.Execute("update Post set Key = ServerKey where ID = ?", post.ID);
         }
 
         async Task DownloadAsync(ApplicationState state, Post post, string key, CancellationToken token)

@@ -12,7 +12,7 @@ using AndroidX.LocalBroadcastManager.Content;
 
 namespace AppLib
 {
-    // Sends the text posts written on this device that wait to be sent, then fetches the institute's new posts and its delete limit date.
+    // Sends the text posts written on this device that wait to be sent and starts the sending of its other posts that wait, then fetches the institute's new posts and its delete limit date.
     // Extra "src": "user" when the user asked for it, "background" when the new posts are to raise a notification.
     [Service]
     public class InstMsgSyncService : Service
@@ -43,12 +43,20 @@ namespace AppLib
                         try
                         {
                             await SendPostAsync(state, post);
-                            state.Dal.Execute("update Post set State = -2 where ID = ?", post.ID);
+                            state.Dal.Execute("update Post set Key = ServerKey, State = -2 where ID = ?", post.ID);
                         }
                         catch (Exception)
                         {
                             state.Dal.Execute("update Post set State = -1 where ID = ?", post.ID);
                         }
+                    }
+
+                    foreach (Post post in state.Dal.QueryRecords<Post>("select * from Post where Direction = 2 and Type <> 1 and State = -3 and IsDeleted = 0"))
+                    {
+                        Intent fileIntent = new Intent(this, typeof(FileSyncService));
+                        fileIntent.PutExtra("postId", post.Key);
+                        fileIntent.PutExtra("cmd", "run");
+                        StartService(fileIntent);
                     }
 
                     int count = await FetchNewPostsAsync(state);
@@ -79,7 +87,7 @@ namespace AppLib
             return StartCommandResult.NotSticky;
         }
 
-        // Sends the record of a post written on this device; the post takes the server's key and time.
+        // Sends the record of a post written on this device; the post takes the server's key (as ServerKey) and time.
         internal static async Task SendPostAsync(ApplicationState state, Post post, CancellationToken token = default)
         {
             var record = new { post.Type, post.Txt, post.PostedBy, post.PostedByUser, post.ResName, post.FileExtension, post.FileSize, post.AudioDurationInMs };
@@ -87,8 +95,8 @@ namespace AppLib
             {
                 response.EnsureSuccessStatusCode();
                 Post sent = await response.Content.ReadFromJsonAsync<Post>(Json, token);
-                state.Dal.Execute("update Post set Key = ?, PostedAt = ?, PostedByUser = ? where ID = ?", sent.Key, sent.PostedAt, sent.PostedByUser, post.ID);
-                post.Key = sent.Key;
+                state.Dal.Execute("update Post set ServerKey = ?, PostedAt = ?, PostedByUser = ? where ID = ?", sent.Key, sent.PostedAt, sent.PostedByUser, post.ID);
+                post.ServerKey = sent.Key;
             }
         }
 
@@ -101,7 +109,7 @@ namespace AppLib
             int count = 0;
             foreach (Post post in posts)
             {
-                if (state.Dal.ExecuteScalerValue<int>("select count(*) from Post where Key = ?", post.Key) > 0)
+                if (state.Dal.ExecuteScalerValue<int>("select count(*) from Post where Key = ? or ServerKey = ?", post.Key, post.Key) > 0)
                 {
                     continue;
                 }

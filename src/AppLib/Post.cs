@@ -28,6 +28,8 @@ namespace AppLib
         public long FileSize { get; set; }
         public int Direction { get; set; }
         public int Visibility { get; set; }
+        // The server's key of a post written on this device, once its record is sent; its Key, which the list knows, turns to it when the post is sent whole.
+        public string ServerKey { get; set; }
 
         [Ignore]
         public string FileSizeText

@@ -97,16 +97,34 @@ namespace institute.Tests
             Assert.StartsWith("== GalleryViewer ==", Console.Execute("tap list_img_image 0"));
         }
 
+        // A photo post written on this device that waits to be tried again.
+        int SeedFailedPhoto(string key, byte[] photo)
+        {
+            Directory.CreateDirectory(Path.Combine(DeviceFiles, "messages"));
+            File.WriteAllBytes(Path.Combine(DeviceFiles, "messages", key + ".png"), photo);
+            return Seed(key, 2, -1, 2, "My drawing", key + ".png");
+        }
+
+        void AssertServerHolds(byte[] photo)
+        {
+            Assert.Equal(photo, File.ReadAllBytes(Path.Combine(ServerData, "files", "1")));
+            Assert.Contains("My drawing", File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(ServerData, "posts", "demo")))));
+        }
+
         [Fact]
-        public void RetrySendsTheFailedUploadAndThePostTakesTheServersKey()
+        public void RetrySendsTheUploadThatTheServerRefusedAndThePostTakesTheServersKey()
         {
             string key = Guid.NewGuid().ToString("N");
-            Directory.CreateDirectory(Path.Combine(DeviceFiles, "messages"));
-            File.WriteAllBytes(Path.Combine(DeviceFiles, "messages", key + ".png"), Png);
-            int id = Seed(key, 2, -1, 2, "My drawing", key + ".png");
+            int id = SeedFailedPhoto(key, Png);
+            // The server refuses the file: a folder stands at its place.
+            string serverFile = Directory.CreateDirectory(Path.Combine(ServerData, "files", "1")).FullName;
             Start();
             var progress = LogProgress();
 
+            Console.Execute("tap list_img_cancel_layout 0");
+            Assert.True(Device.WaitFor(() => Device.Run(() => progress.Contains(key + ":-1"))));
+            Device.Run(() => progress.Clear());
+            Directory.Delete(serverFile);
             Console.Execute("tap list_img_cancel_layout 0");
             WaitForState(id, -2);
 
@@ -114,8 +132,52 @@ namespace institute.Tests
             Assert.Equal(new[] { key + ":-3", key + ":0", key + ":100", key + ":-2" }, Device.Run(() => progress.ToArray()));
             Assert.Equal("1", Row(id).Key);
             Assert.True(Row(id).PostedAt.Year > 2014);
-            Assert.Equal(Png, File.ReadAllBytes(Path.Combine(ServerData, "files", "1")));
-            Assert.Contains("My drawing", File.ReadAllText(Path.Combine(ServerData, "posts", "demo", "1.json")));
+            AssertServerHolds(Png);
+        }
+
+        [Fact]
+        public void CancelStopsARunningUploadAndLeavesThePostToRetry()
+        {
+            byte[] photo = new byte[1024 * 1024];
+            new Random(1).NextBytes(photo);
+            int id = SeedFailedPhoto(Guid.NewGuid().ToString("N"), photo);
+            // The server holds the upload back: a FIFO that nobody reads, whose buffer fills.
+            string serverFile = Directory.CreateDirectory(Path.Combine(ServerData, "files")).FullName + "/1";
+            Process.Start("mkfifo", serverFile).WaitForExit();
+            Start();
+
+            Console.Execute("tap list_img_cancel_layout 0");
+            Assert.True(Device.WaitFor(() => Row(id).State >= 0));
+            Console.Execute("tap list_img_dload_cancel 0");
+            WaitForState(id, -1);
+            Process.Start("dd", "if=" + serverFile + " of=/dev/null status=none").WaitForExit();
+            File.Delete(serverFile);
+            Console.Execute("tap list_img_cancel_layout 0");
+            WaitForState(id, -2);
+
+            AssertServerHolds(photo);
+        }
+
+        [Fact]
+        public void PhotoAndFilePostsWrittenOfflineAreSentByTheNextSync()
+        {
+            string photo = WriteJpeg(Path.Combine(Root, "photo.jpg"), 64, 48);
+            string file = Path.Combine(Root, "notes.txt");
+            File.WriteAllText(file, "Notes");
+            Start();
+            Device.Online = false;
+            Console.Execute("menu message_new_photo");
+            Console.Execute("pick " + photo);
+            Console.Execute("button Send");
+            Console.Execute("menu message_new_file");
+            Console.Execute("pick " + file);
+
+            Device.Online = true;
+            Console.Execute("menu message_refresh");
+            Assert.True(Device.WaitFor(() => Dal.ExecuteScalerValue<int>("select count(*) from Post where Direction = 2 and State = -2") == 2));
+
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(ServerData, "files", "1")));
+            Assert.Equal("Notes", File.ReadAllText(Path.Combine(ServerData, "files", "2")));
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace AndroidHost
             this.device = device;
         }
 
-        public const string Help = "tap ID [ROW] | longtap ID [ROW] | item ID N | longitem ID N | type ID TEXT | menu ID | button TEXT | back | start CLASS [key=value ...] | broadcast ACTION | pick PATH | js NAME.METHOD [args] | wait MS | quit";
+        public const string Help = "tap ID [ROW] | longtap ID [ROW] | item ID N | longitem ID N | type ID TEXT | menu ID | button TEXT | back | start CLASS [key=value ...] | broadcast ACTION | pick PATH | js NAME.METHOD [args] | network on|off | wait MS | quit";
 
         public void Run(TextReader input, TextWriter output)
         {
@@ -92,6 +92,9 @@ namespace AndroidHost
                     var result = device.Run(() => Visible(device.TopActivity?.ContentView).OfType<Android.Webkit.WebView>().First().CallJavascriptInterface(target[0], target[1], words.Skip(2).ToArray()));
                     device.Settle(quietMillis, quietMillis + 3000);
                     return (result == null ? "" : "js: " + result + "\n") + Screen();
+                case "network":
+                    device.Online = words[1] == "on";
+                    break;
                 case "wait":
                     Thread.Sleep(int.Parse(words[1]));
                     break;
