@@ -76,6 +76,13 @@ namespace institute.Tests
             return Console.Screen();
         }
 
+        // Refreshes the messages and waits for the sync to end.
+        protected void Refresh()
+        {
+            Console.Execute("menu message_refresh");
+            Assert.True(Device.WaitFor(() => !AppState.IsMsgSyncCallInProgress));
+        }
+
         public void Dispose()
         {
             Device?.Dispose();

@@ -77,12 +77,6 @@ namespace institute.Tests
             File.WriteAllText(file, limit.Value.ToString("o"));
         }
 
-        void Refresh()
-        {
-            Console.Execute("menu message_refresh");
-            Assert.True(Device.WaitFor(() => !AppState.IsMsgSyncCallInProgress));
-        }
-
         [Fact]
         public void DeleteAllKeepsPostsNewerThanTheInstitutesLimitUntilTheInstituteLiftsIt()
         {

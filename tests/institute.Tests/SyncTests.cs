@@ -74,8 +74,7 @@ namespace institute.Tests
             Assert.Equal((-6, "2.png", 1), (image.State, image.LocalImageFileName, image.Direction));
 
             // Keys it already has, its own sent post among them, are not fetched again.
-            Console.Execute("menu message_refresh");
-            Assert.True(Device.WaitFor(() => !AppState.IsMsgSyncCallInProgress));
+            Refresh();
             Assert.Equal(3, Dal.ExecuteScalerValue<int>("select count(*) from Post"));
         }
 
