@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using AndroidX.Core.App;
+using AndroidX.Core.Content;
 
 namespace AppLib
 {
@@ -10,6 +11,7 @@ namespace AppLib
     {
         const string ChannelId = "posts";
         const int NewPostsNotificationId = 1;
+        internal const int SyncNotificationId = 2;
 
         // On boot or an update of the app: the notification channel, and a sync of the posts that came meanwhile.
         public static void Register(Context context)
@@ -20,9 +22,19 @@ namespace AppLib
                 manager.CreateNotificationChannel(new NotificationChannel(ChannelId, "Messages", NotificationImportance.Default));
             }
 
+            // The app may be in the background here, where Android 8 and later start only a foreground service.
             Intent intent = new Intent(context, typeof(InstMsgSyncService));
             intent.PutExtra("src", "background");
-            context.StartService(intent);
+            ContextCompat.StartForegroundService(context, intent);
+        }
+
+        // Shown while the background sync runs as a foreground service.
+        internal static Notification SyncNotification(Context context)
+        {
+            return new NotificationCompat.Builder(context, ChannelId)
+                .SetSmallIcon(Android.Resource.Drawable.StatNotifyChat)
+                .SetContentTitle("Checking for new messages")
+                .Build();
         }
 
         public static void NotifyNewPosts(Context context, int count)

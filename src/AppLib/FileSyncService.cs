@@ -61,7 +61,7 @@ namespace AppLib
             Task.Run(TransferQueuedAsync);
         }
 
-        // A running transfer stops; a queued one is dropped. Either way the post can be tried again.
+        // A running transfer stops; a queued one is dropped. Either way the post can be tried again. A finished one stays as it is.
         void Cancel(Post post, string key)
         {
             lock (queue)
@@ -73,7 +73,10 @@ namespace AppLib
                 }
                 queue.Remove(key);
             }
-            SetState(post.ID, key, post.Direction == 2 ? -1 : -6);
+            if (post.State != -2)
+            {
+                SetState(post.ID, key, post.Direction == 2 ? -1 : -6);
+            }
         }
 
         async Task TransferQueuedAsync()

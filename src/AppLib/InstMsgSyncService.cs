@@ -13,8 +13,8 @@ using AndroidX.LocalBroadcastManager.Content;
 namespace AppLib
 {
     // Sends the text posts written on this device that wait to be sent and starts the sending of its other posts that wait, then fetches the institute's new posts and its delete limit date.
-    // Extra "src": "user" when the user asked for it, "background" when the new posts are to raise a notification.
-    [Service]
+    // Extra "src": "user" when the user asked for it, "background" when the new posts are to raise a notification (then it runs as a foreground service).
+    [Service(ForegroundServiceType = Android.Content.PM.ForegroundService.TypeDataSync)]
     public class InstMsgSyncService : Service
     {
         internal static readonly HttpClient Http = new HttpClient();
@@ -31,6 +31,10 @@ namespace AppLib
         {
             ApplicationState state = ApplicationState.Current;
             bool background = intent.GetStringExtra("src") == "background";
+            if (background)
+            {
+                StartForeground(AppNotificationService.SyncNotificationId, AppNotificationService.SyncNotification(this));
+            }
             state.IsMsgSyncCallInProgress = true;
 
             Task.Run(async () =>
@@ -60,9 +64,6 @@ namespace AppLib
                     }
 
                     int count = await FetchNewPostsAsync(state);
-                    DateTime? deleteDt = await Http.GetFromJsonAsync<DateTime?>(state.ApiUrl + "/msgdeletedt?inst=" + state.InstCode, Json);
-                    Global.SetMsgDeleteDt(deleteDt?.ToUniversalTime() ?? DateTime.MinValue);
-                    Global.SetSyncPending(false);
                     if (count > 0)
                     {
                         Global.IncreaseUnreadMessageCount(count);
@@ -72,6 +73,9 @@ namespace AppLib
                             AppNotificationService.NotifyNewPosts(this, count);
                         }
                     }
+                    DateTime? deleteDt = await Http.GetFromJsonAsync<DateTime?>(state.ApiUrl + "/msgdeletedt?inst=" + state.InstCode, Json);
+                    Global.SetMsgDeleteDt(deleteDt?.ToUniversalTime() ?? DateTime.MinValue);
+                    Global.SetSyncPending(false);
                 }
                 catch (Exception)
                 {
@@ -80,6 +84,10 @@ namespace AppLib
                 finally
                 {
                     state.IsMsgSyncCallInProgress = false;
+                    if (background)
+                    {
+                        StopForeground(StopForegroundFlags.Remove);
+                    }
                     syncLock.Release();
                     LocalBroadcastManager.GetInstance(this).SendBroadcast(new Intent("MsgSyncFinished"));
                 }

@@ -9,10 +9,10 @@ namespace AppLib
     // A post written on this device: saved to wait for sending (State -3), its file in the messages folder.
     public static class NewPost
     {
-        // Copies a file that another app gave into the temp folder, under its own name.
+        // Copies a file that another app gave into the temp folder, under its own name (a new one when the URI has none).
         public static string CopyToTemp(Activity activity, Android.Net.Uri uri)
         {
-            string tempPath = Path.Combine(ApplicationState.Current.TempStoragePath, uri.LastPathSegment);
+            string tempPath = Path.Combine(ApplicationState.Current.TempStoragePath, Path.GetFileName(uri.LastPathSegment ?? Guid.NewGuid().ToString("N")));
             using (Stream input = activity.ContentResolver.OpenInputStream(uri))
             using (FileStream output = File.Create(tempPath))
             {

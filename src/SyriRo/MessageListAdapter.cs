@@ -340,7 +340,7 @@ namespace institute
                     int dt10 = systemDt - postRecord.PostedAt.ToLocalTime().DayOfYear;
 
                     string hhmm;
-                    if (dt10 == 0)
+                    if (dt10 == 0 && DateTime.Now.Year == postRecord.PostedAt.ToLocalTime().Year)
                     {
                         hhmm = postRecord.PostedAt.ToLocalTime().ToString("HH:mm");
                     }

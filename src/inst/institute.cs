@@ -234,6 +234,7 @@ namespace institute
 		protected override void OnStart ()
 		{
 			base.OnStart ();
+			IsActivityStopped = false;
 
 			bcReceiver = new AppServiceBroadcastReceiver (OnEventReceived, this);
 
@@ -347,6 +348,7 @@ namespace institute
 						Fragments[CurrentPhotoIndex].LocalFileName = localImageFile;
 					}
 				} catch (Exception ex) {
+					RunOnUiThread (() => Toast.MakeText (this, "Photo could not be rotated.", ToastLength.Short).Show ());
 				}
 			});
 

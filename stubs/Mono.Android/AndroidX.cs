@@ -698,6 +698,18 @@ namespace AndroidX.Core.Content
         {
             return Device.Current.GrantedPermissions.Contains(permission) ? (int)Android.Content.PM.Permission.Granted : (int)Android.Content.PM.Permission.Denied;
         }
+
+        public static void StartForegroundService(Context context, Intent intent)
+        {
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
+            {
+                context.StartForegroundService(intent);
+            }
+            else
+            {
+                context.StartService(intent);
+            }
+        }
     }
 }
 

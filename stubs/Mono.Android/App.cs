@@ -175,6 +175,22 @@ namespace Android.App
         {
             Device.Current.StopService(this);
         }
+
+        public void StartForeground(int id, Notification notification)
+        {
+            Device.Current.SetForeground(this, true);
+        }
+
+        public void StopForeground(StopForegroundFlags flags)
+        {
+            Device.Current.SetForeground(this, false);
+        }
+    }
+
+    [Flags]
+    public enum StopForegroundFlags
+    {
+        Remove = 1,
     }
 
     public enum StartCommandResult
@@ -210,6 +226,7 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
+        public Android.Content.PM.ForegroundService ForegroundServiceType { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

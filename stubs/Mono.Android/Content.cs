@@ -38,6 +38,11 @@ namespace Android.Content
             return Device.Current.StartService(service);
         }
 
+        public virtual ComponentName StartForegroundService(Intent service)
+        {
+            return Device.Current.StartService(service, true);
+        }
+
         public virtual void SendBroadcast(Intent intent)
         {
             Device.Current.SendSystemBroadcast(intent);
@@ -397,6 +402,12 @@ namespace Android.Content.PM
         Denied = -1,
         Granted = 0,
     }
+
+    [Flags]
+    public enum ForegroundService
+    {
+        TypeDataSync = 1,
+    }
 }
 
 namespace Android.Net
@@ -411,7 +422,8 @@ namespace Android.Net
 
         public string Path => System.Uri.UnescapeDataString(new System.Uri(ToString()).AbsolutePath);
 
-        public string LastPathSegment => Path.Split('/').Last();
+        // Decoded as Android decodes it: each segment on its own, so an encoded '/' stays in its segment; null when there is none.
+        public string LastPathSegment => new System.Uri(ToString()).AbsolutePath.Split('/').LastOrDefault(s => s.Length > 0) is string last ? System.Uri.UnescapeDataString(last) : null;
 
         class StringUri : Uri
         {

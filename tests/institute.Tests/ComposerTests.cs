@@ -140,6 +140,15 @@ namespace institute.Tests
             Assert.Equal(3000, new FileInfo(Path.Combine(AppState.MessageFilesPath, post.LocalImageFileName)).Length);
             AssertUploadStarted(post);
             AssertSent(post, file);
+
+            // A file of the documents app: the last segment of its URI holds the folder too.
+            string document = Path.Combine(Root, "Timetable.pdf");
+            File.WriteAllBytes(document, new byte[10]);
+            var uri = Android.Net.Uri.Parse("content://com.android.externalstorage.documents/document/primary%3ADownload%2FTimetable.pdf");
+            Device.ContentFiles[uri.ToString()] = document;
+            Console.Execute("menu message_new_file");
+            Device.AnswerPendingResult(Android.App.Result.Ok, new Android.Content.Intent { Data = uri });
+            Assert.Contains(Posts(), p => p.ResName == "Timetable.pdf" && p.FileSize == 10);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using AndroidX.LocalBroadcastManager.Content;
 using AppLib;
 using SkiaSharp;
@@ -140,6 +141,37 @@ namespace institute.Tests
             screen = Console.Execute("menu action_open");
             Assert.Contains("android.intent.action.VIEW type=image/* data=content://", screen);
             Assert.EndsWith("/files/LocalData/album/p.png)", screen);
+
+            // The viewer closes while the rotated photo decodes: the UI thread waits for the rotated file,
+            // so that the viewer finishes right after the decode starts.
+            Console.Execute("menu action_rotateright", 0);
+            Device.Run(() =>
+            {
+                Assert.True(SpinWait.SpinUntil(() => { try { return Shape(photo) == "1200x2400 red"; } catch (Exception) { return false; } }, 10000));
+                Thread.Sleep(300);
+                Device.Post(() => Device.TopActivity.Finish());
+            });
+            Assert.True(Device.WaitFor(() => Device.TopActivity is Home && Device.Dialogs.Count == 0));
+        }
+
+        [Fact]
+        public void GalleryLoadedWhileTheUserWasAwayShowsAllPhotosOnReturn()
+        {
+            DownloadedPhotoPost("a.jpg", 1);
+            DownloadedPhotoPost("b.jpg", 2);
+            Start();
+
+            // The photos load slowly: another connection holds the database meanwhile.
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(DeviceFiles, "institute.db")))
+            {
+                db.Execute("begin exclusive");
+                Console.Execute("tap list_img_image 1", 0);
+                Console.Execute("start DocViewer url=file:///dev/null", 0);
+                Assert.StartsWith("== GalleryViewer ==", Console.Execute("back", 0));
+                db.Execute("rollback");
+            }
+
+            Assert.Contains("TextView customTitle \"2 of 2\"", Execute("wait 10", "TextView customTitle"));
         }
     }
 }

@@ -235,6 +235,9 @@ namespace institute.Tests
 
             ServerPost("2", 1, "Sports day on Friday");
             ServerPost("3", 1, "Bring your kit");
+            // The delete limit date can't be had: the new posts count all the same.
+            Directory.CreateDirectory(Path.Combine(ServerData, "msgdeletedt"));
+            File.WriteAllText(Path.Combine(ServerData, "msgdeletedt", "demo.txt"), "next term");
             Console.Execute("tap btnTheSchool");
             Console.Execute("broadcast android.intent.action.BOOT_COMPLETED");
 
@@ -243,6 +246,12 @@ namespace institute.Tests
             Assert.Equal(2, Device.Run(() => Global.GetUnreadMesageCount()));
             Console.Execute("tap btnMessages");
             Assert.True(Device.WaitFor(() => Console.Screen().Contains("Bring your kit")));
+
+            // With the app in the background, the sync runs as a foreground service.
+            ServerPost("4", 1, "Exams start in May");
+            Assert.StartsWith("== (no activity) ==", Console.Execute("back"));
+            Console.Execute("broadcast android.intent.action.BOOT_COMPLETED");
+            Assert.True(Device.WaitFor(() => Device.Notifications.ContainsValue("New messages: 1 new message")));
         }
     }
 }

@@ -112,6 +112,11 @@ namespace institute.Tests
             string screen = Run("start Home targetLink=" + Server.Url + "/site/notices.html", "Notices");
 
             Assert.Contains("WebView browser " + Server.Url + "/site/notices.html \"Notices\"", screen);
+
+            // A secure link is loaded too; the server stand-in speaks no TLS, so it fails.
+            string secure = Server.Url.Replace("http:", "https:") + "/site/notices.html";
+            Run("start Home targetLink=" + secure, "No internet");
+            Assert.Equal(secure, Device.Run(() => Device.TopActivity.FindViewById<Android.Webkit.WebView>(Resource.Id.browser).Url));
         }
 
         [Fact]

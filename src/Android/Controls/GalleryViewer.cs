@@ -138,8 +138,18 @@ namespace institute
                         }
 
                     }
+                    else
+                    {
+                        fragData.IsActive = false;
+                        imgView.SetImageResource(PlaceholderPhotoResId);
+                        imgView.Enabled = false;
+                    }
 
                 }
+
+                // The fragment is destroyed when the viewer closes while the photo decodes.
+                if (imgView == null)
+                    return true;
 
                 imgView.Visibility = ViewStates.Visible;
                 pbImgView.Visibility = ViewStates.Gone;

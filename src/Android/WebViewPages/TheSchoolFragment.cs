@@ -142,8 +142,8 @@ namespace institute
                 var targetLink = RootActivity.Intent.GetStringExtra("targetLink");
                 if (!string.IsNullOrEmpty(targetLink))
                 {
-                    if (targetLink.StartsWith("http://", StringComparison.Ordinal) &&
-                        !targetLink.StartsWith("https://", StringComparison.Ordinal))
+                    if (targetLink.StartsWith("http://", StringComparison.Ordinal) ||
+                        targetLink.StartsWith("https://", StringComparison.Ordinal))
                     {
                         LoadUrl(targetLink);
                     }

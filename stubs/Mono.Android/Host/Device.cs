@@ -17,6 +17,7 @@ namespace AndroidHost
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread uiThread;
         readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        readonly HashSet<Service> foregroundServices = new HashSet<Service>();
         int startId;
         long lastWork = Environment.TickCount64;
         int running;
@@ -312,8 +313,20 @@ namespace AndroidHost
             });
         }
 
-        internal ComponentName StartService(Intent intent)
+        // Android 8 and later start a service that is not a foreground one only while the app is in the foreground:
+        // an activity of it on screen, or a foreground service of it running.
+        internal ComponentName StartService(Intent intent, bool foreground = false)
         {
+            if (!foreground && Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O && !Activities.ToArray().Any(a => !a.Stopped))
+            {
+                lock (foregroundServices)
+                {
+                    if (foregroundServices.Count == 0)
+                    {
+                        throw new InvalidOperationException("Not allowed to start service " + intent + ": app is in background");
+                    }
+                }
+            }
             Post(() =>
             {
                 StartedServices.Add(intent);
@@ -326,6 +339,21 @@ namespace AndroidHost
                 service.OnStartCommand(intent, StartCommandFlags.None, ++startId);
             });
             return new ComponentName(App, intent.Component);
+        }
+
+        internal void SetForeground(Service service, bool foreground)
+        {
+            lock (foregroundServices)
+            {
+                if (foreground)
+                {
+                    foregroundServices.Add(service);
+                }
+                else
+                {
+                    foregroundServices.Remove(service);
+                }
+            }
         }
 
         internal void StopService(Service service)

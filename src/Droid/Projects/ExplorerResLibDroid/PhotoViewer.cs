@@ -155,6 +155,7 @@ namespace institute
                 }
                 catch (System.Exception)
                 {
+                    RunOnUiThread(() => Toast.MakeText(this, "Photo could not be rotated.", ToastLength.Short).Show());
                 }
             });
             if (Fragments[CurrentPhotoIndex].Fragment != null)
@@ -458,12 +459,23 @@ namespace institute
                             }
                         }
                     }
+                    else
+                    {
+                        fragData.IsActive = false;
+                        imgView.SetImageResource(PlaceholderPhotoResId);
+                        imgView.Enabled = false;
+                    }
                 }
                 else
                 {
                     fragData.IsActive = false;
                     imgView.SetImageResource(PlaceholderPhotoResId);
                     imgView.Enabled = false;
+                }
+                // The fragment is destroyed when the viewer closes while the photo decodes.
+                if (imgView == null)
+                {
+                    return true;
                 }
                 imgView.Visibility = ViewStates.Visible;
                 pbImgView.Visibility = ViewStates.Gone;

@@ -412,6 +412,11 @@ namespace institute
                         }
                     }
 
+                    if (i == count)
+                    {
+                        return;
+                    }
+
                     if (postState == -2)
                     {
                         PostQuickDetail pqd = AppState.Dal.QueryRecord<PostQuickDetail>("Select ID, Key, PostedAt, PostedByUser, AudioDurationInMs from Post where ID = ?", listViewAdapter[i].ID);
@@ -880,7 +885,7 @@ namespace institute
         {
             if (audioSeekBar == null || audioTimeInfo == null || audioSeekBar.IsShown == false)
             {
-                StopPlaying();
+                Home.RunOnUiThread(StopPlaying);
                 return;
             }
 
