@@ -178,7 +178,7 @@ namespace institute
                     break;
                 case Resource.Id.action_open:
                     var fname = System.IO.Path.Combine(ImageRootPath, Fragments[CurrentPhotoIndex].Container, Fragments[CurrentPhotoIndex].ResFileName);
-                    if ((int)Build.VERSION.SdkInt >= 11)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
                     {
                         using (var file = new Java.IO.File(fname))
                         {

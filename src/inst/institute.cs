@@ -65,7 +65,7 @@ namespace institute
 
 		public override AndroidX.Fragment.App.Fragment GetItem (int position)
 		{
-			GalleryViewerFragment f = new GalleryViewerFragment (2131230947);
+			GalleryViewerFragment f = new GalleryViewerFragment (Resource.Drawable.image_picture_photo);
 			f.Position = position;
 			return f ;
 		}
@@ -82,7 +82,7 @@ namespace institute
 		protected override void OnCreate (Bundle savedInstanceState)
 		{
 			base.OnCreate (savedInstanceState);
-			ImagePostPromptResId = 2131492915;
+			ImagePostPromptResId = Resource.Layout.gallery_photo_prompt;
 			ImgPromptResId = Resource.Id.imgPrompt;
 			Init ();
 		}
@@ -375,7 +375,7 @@ namespace institute
 				break;
 			case Resource.Id.menuOpen:
 				string localFile = Path.Combine (ImageRootPath, Fragments [CurrentPhotoIndex].LocalFileName);
-				if ((int)Android.OS.Build.VERSION.SdkInt >= 11)
+				if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Honeycomb)
 				{
 					using (Java.IO.File file = new Java.IO.File (localFile))
 					{
@@ -619,7 +619,7 @@ namespace institute
 
 		public override AndroidX.Fragment.App.Fragment GetItem (int position)
 		{
-			PhotoViewerFragment f = new PhotoViewerFragment (2131230947);
+			PhotoViewerFragment f = new PhotoViewerFragment (Resource.Drawable.image_picture_photo);
 			f.Position = position;
 			return f ;
 		}

@@ -477,6 +477,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Honeycomb = 11,
         O = 26,
         UpsideDownCake = 34,
     }
