@@ -93,7 +93,7 @@ namespace AppLib
 
         // Downloads and unpacks the package, then its theme css, reporting the package's download in percent.
         // Returns an error message, or null when done.
-        public string DAEUP(string packageUrl, string themeCssUrl, Action<string, int> onProgress)
+        public string DownloadAndExtractUpdatePackage(string packageUrl, string themeCssUrl, Action<string, int> onProgress)
         {
             try
             {

@@ -253,14 +253,14 @@ namespace institute
                     else
                     {
                         int firstListItemPosition = listView.FirstVisiblePosition - listView.HeaderViewsCount;
-                        int stateValue = position - firstListItemPosition;
+                        int childIndex = position - firstListItemPosition;
 
-                        if (stateValue < 0 || stateValue >= listView.ChildCount)
+                        if (childIndex < 0 || childIndex >= listView.ChildCount)
                         {
                             return;
                         }
 
-                        View v2 = listView.GetChildAt(stateValue);
+                        View v2 = listView.GetChildAt(childIndex);
 
                         if (AddRemovePostSelection(listViewAdapter[position].ID))
                         {
@@ -370,14 +370,14 @@ namespace institute
                 else
                 {
                     int firstListItemPosition = listView.FirstVisiblePosition - listView.HeaderViewsCount;
-                    int stateValue = position - firstListItemPosition;
+                    int childIndex = position - firstListItemPosition;
 
-                    if (stateValue < 0 || stateValue >= listView.ChildCount)
+                    if (childIndex < 0 || childIndex >= listView.ChildCount)
                     {
                         return;
                     }
 
-                    View v2 = listView.GetChildAt(stateValue);
+                    View v2 = listView.GetChildAt(childIndex);
 
                     if (AddRemovePostSelection(listViewAdapter[position].ID))
                     {
@@ -391,7 +391,7 @@ namespace institute
             }
         }
 
-        public void UpdatePostProgress(string pId, int postState)
+        public void UpdatePostProgress(string postKey, int postState)
         {
             Home.RunOnUiThread(() =>
             {
@@ -404,7 +404,7 @@ namespace institute
 
                     for (i = 0; i < count; i++)
                     {
-                        if (listViewAdapter[i].Key == pId)
+                        if (listViewAdapter[i].Key == postKey)
                         {
                             prevPostState = listViewAdapter[i].State;
                             listViewAdapter[i].State = postState;
@@ -1029,9 +1029,9 @@ namespace institute
         
         public bool OnLongClick(View v)
         {
-            int id = int.Parse((string)v.Tag);
+            int position = int.Parse((string)v.Tag);
 
-            OnListItemLongClick(id, null);
+            OnListItemLongClick(position, null);
 
             return false;
         }

@@ -304,9 +304,9 @@ namespace institute
                     }
                 }
 
-                LinearLayout msgBortBgLayout = lstItem.FindViewById<LinearLayout>(Resource.Id.msghdr_bg_layout);
-                msgBortBgLayout.Tag = position.ToString();
-                msgBortBgLayout.SetOnClickListener(fragment); //use this instead of msg text(small area);
+                LinearLayout msgHdrBgLayout = lstItem.FindViewById<LinearLayout>(Resource.Id.msghdr_bg_layout);
+                msgHdrBgLayout.Tag = position.ToString();
+                msgHdrBgLayout.SetOnClickListener(fragment); //use this instead of msg text(small area);
             }
             return lstItem;
         }
@@ -337,10 +337,10 @@ namespace institute
                 else
                 {
                     int systemDt = DateTime.Now.DayOfYear;
-                    int dt10 = systemDt - postRecord.PostedAt.ToLocalTime().DayOfYear;
+                    int daysAgo = systemDt - postRecord.PostedAt.ToLocalTime().DayOfYear;
 
                     string hhmm;
-                    if (dt10 == 0 && DateTime.Now.Year == postRecord.PostedAt.ToLocalTime().Year)
+                    if (daysAgo == 0 && DateTime.Now.Year == postRecord.PostedAt.ToLocalTime().Year)
                     {
                         hhmm = postRecord.PostedAt.ToLocalTime().ToString("HH:mm");
                     }

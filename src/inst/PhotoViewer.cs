@@ -395,35 +395,35 @@ namespace institute
         {
             var fragData = (Activity as PhotoViewer).Fragments[Position];
 
-            var tv1 = view.FindViewById<TextView>(Resource.Id.details_title3);
+            var tvTitle3 = view.FindViewById<TextView>(Resource.Id.details_title3);
             if (string.IsNullOrEmpty(fragData.Title3))
             {
-                tv1.Visibility = ViewStates.Gone;
+                tvTitle3.Visibility = ViewStates.Gone;
             }
             else
             {
-                tv1.Text = fragData.Title3;
-                tv1.Visibility = ViewStates.Visible;
+                tvTitle3.Text = fragData.Title3;
+                tvTitle3.Visibility = ViewStates.Visible;
             }
-            var tv2 = view.FindViewById<TextView>(Resource.Id.details_title4);
+            var tvTitle4 = view.FindViewById<TextView>(Resource.Id.details_title4);
             if (string.IsNullOrEmpty(fragData.Title4))
             {
-                tv2.Visibility = ViewStates.Gone;
+                tvTitle4.Visibility = ViewStates.Gone;
             }
             else
             {
-                tv2.Text = fragData.Title4;
-                tv2.Visibility = ViewStates.Visible;
+                tvTitle4.Text = fragData.Title4;
+                tvTitle4.Visibility = ViewStates.Visible;
             }
-            var tv3 = view.FindViewById<TextView>(Resource.Id.details_title5);
+            var tvTitle5 = view.FindViewById<TextView>(Resource.Id.details_title5);
             if (string.IsNullOrEmpty(fragData.Title5))
             {
-                tv3.Visibility = ViewStates.Gone;
+                tvTitle5.Visibility = ViewStates.Gone;
             }
             else
             {
-                tv3.Text = fragData.Title5;
-                tv3.Visibility = ViewStates.Visible;
+                tvTitle5.Text = fragData.Title5;
+                tvTitle5.Visibility = ViewStates.Visible;
             }
         }
         public async Task<bool> ResetImage(bool fromCreate = false)

@@ -158,7 +158,7 @@ namespace institute.Tests
             Device.Run(() => fragment.OnAttach((Context)Device.TopActivity));
             var progress = new List<int>();
 
-            string error = fragment.DAEUP(Server.Url + "/packages/demo/1.zip", Server.Url + "/packages/demo/1/theme.css", (id, percent) => progress.Add(percent));
+            string error = fragment.DownloadAndExtractUpdatePackage(Server.Url + "/packages/demo/1.zip", Server.Url + "/packages/demo/1/theme.css", (id, percent) => progress.Add(percent));
 
             Assert.Null(error);
             Assert.True(progress.Count > 1);

@@ -175,12 +175,12 @@ namespace institute
 
         public void OnMatrixChanged(RectF rect)
         {
-            GalleryViewer AppRoot = fragment.Activity as GalleryViewer;
+            GalleryViewer viewer = fragment.Activity as GalleryViewer;
 
-            if (rect.Width() <= AppRoot.ScreenWidth + 5 && rect.Height() <= AppRoot.ScreenHeight + 5)
-                AppRoot.PhotoPager.IsSwipeEnabled = true;
+            if (rect.Width() <= viewer.ScreenWidth + 5 && rect.Height() <= viewer.ScreenHeight + 5)
+                viewer.PhotoPager.IsSwipeEnabled = true;
             else
-                AppRoot.PhotoPager.IsSwipeEnabled = false;
+                viewer.PhotoPager.IsSwipeEnabled = false;
         }
     }
 

@@ -25,7 +25,7 @@ namespace institute
         private TextView tvStatus;
         private Button btnRetry;
         private LinearLayout llInfo;
-        private SystemWebView eeWebView;
+        private SystemWebView webView;
 
         private string tempFolderPath;
 
@@ -100,7 +100,7 @@ namespace institute
             pbProcess = FragmentView.FindViewById<ProgressBar>(Resource.Id.pbProcess);
             pbProcess.Visibility = ViewStates.Gone;
 
-            eeWebView = FragmentView.FindViewById<SystemWebView>(Resource.Id.webView);
+            webView = FragmentView.FindViewById<SystemWebView>(Resource.Id.webView);
 
             llInfo = FragmentView.FindViewById<LinearLayout>(Resource.Id.llInfo);
             tvStatus = FragmentView.FindViewById<TextView>(Resource.Id.tvStatus);
@@ -143,7 +143,7 @@ namespace institute
                 SetBrowserVisibility(ViewStates.Visible);
 
                 llInfo.Visibility = ViewStates.Gone;
-                eeWebView.Visibility = ViewStates.Visible;
+                webView.Visibility = ViewStates.Visible;
             });
         }
 
@@ -166,7 +166,7 @@ namespace institute
             SetBrowserVisibility(ViewStates.Invisible);
             btnRetry.Visibility = ViewStates.Gone;
             llInfo.Visibility = ViewStates.Visible;
-            eeWebView.Visibility = ViewStates.Gone;
+            webView.Visibility = ViewStates.Gone;
 
             GetPackageVersion api =
               new GetPackageVersion((RootActivity.Application as MainApp).AppState.ApiUrl,
@@ -199,7 +199,7 @@ namespace institute
             {
                 tvStatus.Text = "Updating your account... \nThis may take a while depending on your Internet speed.";
 
-                var errMsg = await Task.Run(() => DAEUP(api.Out.url, api.Out.themecssurl, OnFileTransferProgress));
+                var errMsg = await Task.Run(() => DownloadAndExtractUpdatePackage(api.Out.url, api.Out.themecssurl, OnFileTransferProgress));
 
                 if (string.IsNullOrEmpty(errMsg))
                 {
