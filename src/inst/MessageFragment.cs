@@ -354,7 +354,7 @@ namespace institute
 
             if (listViewAdapter[position].State == -2 || listViewAdapter[position].State == -1)
             {
-                actionMode = ((AppCompatActivity)Home).StartSupportActionMode(this);
+                actionMode = Home.StartSupportActionMode(this);
 
                 if (v != null)
                 {
@@ -542,7 +542,7 @@ namespace institute
 
         public bool OnCreateActionMode(AndroidX.AppCompat.View.ActionMode mode, IMenu menu)
         {
-            ((AppCompatActivity)Home).MenuInflater.Inflate(Resource.Menu.message_action_menu, menu);
+            Home.MenuInflater.Inflate(Resource.Menu.message_action_menu, menu);
 
             copyActionMenuItem = menu.FindItem(Resource.Id.message_action_menu_copy);
             shareActionMenuItem = menu.FindItem(Resource.Id.message_action_menu_share);

@@ -315,7 +315,6 @@ namespace institute
         {
             if (view != null)
             {
-                Post postRecord = posts[adapterDataPosition];
                 ResetDateTimeStamp(view, adapterDataPosition);
 
                 view.FindViewById<TextView>(Resource.Id.txt_message_date).Visibility = ViewStates.Invisible;

@@ -39,7 +39,6 @@ namespace institute
             TvTotal = FindViewById<TextView>(Resource.Id.tvTotal);
             TvFor = FindViewById<TextView>(Resource.Id.tvFor);
 
-            LayoutInflater layoutInflater = LayoutInflater.From(this);
             PromptViewResId = Resource.Layout.image_stat_layout;
 
             PbProgressResId = Resource.Id.pbProgress;
